@@ -1,0 +1,57 @@
+using System.Globalization;
+using System.Windows.Data;
+
+namespace MotorTuning
+{   
+    /// <summary>
+    /// Maps a raw electrical speed to the unit the view shows; the pair of methods must stay exact
+    /// inverses or a round trip through the binding drifts.
+    /// </summary>
+    public class MechanicalSpeedConverterRaw: IValueConverter
+    {
+        public object Convert(object? value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var context = App.SpeedProfileViewModel;
+            var dbprofile = App.TuningContext.DBAll.SpeedProfile;
+            var basicSettings = App.TuningContext.DBAll.BasicSettings;
+            double rawValue = System.Convert.ToDouble(value);
+         
+            if ((basicSettings.SpeedViewType == SpeedViewType.Mechanical) && (basicSettings.PolePairs > 0))
+            {
+                // Electrical to mechanical: with 4 pole pairs, a raw 100 shows as 100 * 60 / 4 =
+                // 1500. The PolePairs > 0 guard avoids dividing by zero and shows the raw value
+                // instead.
+                return rawValue * 60.0 / basicSettings.PolePairs;
+            }
+            else
+            {
+                return rawValue;
+            }
+        }
+
+        public object ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var x = value;
+            var checkBoxValue = System.Convert.ToDouble(value);
+            var profile = App.TuningContext.DBAll.SpeedProfile;
+            var basicSettings = App.TuningContext.DBAll.BasicSettings;
+            var context = App.SpeedProfileViewModel;
+
+            if ((basicSettings.SpeedViewType == SpeedViewType.Mechanical) && (basicSettings.PolePairs > 0))
+            {
+                // Inverse of Convert: a shown 1500 with 4 pole pairs becomes 1500 * 4 / 60 = 100.
+                x = checkBoxValue * basicSettings.PolePairs / 60.0;
+
+
+            }
+            else
+            {
+                x = checkBoxValue;
+            }
+            
+
+
+            return x!;
+        }
+    }
+}
