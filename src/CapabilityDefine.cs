@@ -173,7 +173,9 @@ public enum DeviceStatus
 {
     Unknown,
     Normal,
-    Hi_Z
+    Hi_Z,
+    FAULT,
+    RUNNING
 }
 public enum DirectSelect
 {
@@ -256,6 +258,9 @@ public enum FgMultiplier
     M2,
     M3,
     M4
+}
+public enum FirstOrderAcceleration
+{
 }
 public enum ForwardSpinMode
 {
@@ -388,6 +393,9 @@ public enum ReverseDriveThreshold
     ReverseDriveThreshold020VCC,
     ReverseDriveThreshold010VCC,
     ReverseDriveThreshold005VCC
+}
+public enum SecondOrderAcceleration
+{
 }
 public enum SpeedInputMode
 {

@@ -22,7 +22,7 @@ namespace MotorTuning
             if (value is double)
             {
                 double db_duty = (double)value;
-                int _ui = vm_speed.ToUIDuty(db_duty);
+                double _ui = vm_speed.ToUIDuty(db_duty);
                 return _ui;
             }
             return 0;
@@ -37,7 +37,7 @@ namespace MotorTuning
             double ui_duty = double.Parse((string)value);
             if(vm_speed == null) return 0;
 
-            int db_duty = vm_speed.ToDBDuty(ui_duty);
+            double db_duty = vm_speed.ToDBDuty(ui_duty);
             return db_duty;
         }
     }

@@ -1181,25 +1181,25 @@ namespace MotorTuning
                 switch (value)
                 {
                     case OpenLoopCurrentLimit.OL_CURR_02A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_1) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent0_2A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_04A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_2) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent0_4A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_06A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_3) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent0_6A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_08A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_4) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent0_8A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_12A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_5) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent1_2A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_16A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_6) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent1_6A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_20A:
-                        if (AlignCurrent > AlignCurrent.AlignCurrent_7) setVal = false;
+                        if (AlignCurrent > AlignCurrent.AlignCurrent2_0A) setVal = false;
                         break;
                     case OpenLoopCurrentLimit.OL_CURR_25A:
                         break;

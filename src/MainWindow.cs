@@ -16,7 +16,6 @@ using System.Windows;
 using System.Runtime.InteropServices;
 using System.Diagnostics.Eventing.Reader;
 using System.Text.Json;
-using ScottPlot.Plottables;
 using System.Windows.Ink;
 using static System.Net.Mime.MediaTypeNames;
 using System.Net.NetworkInformation;

@@ -23,7 +23,7 @@ namespace MotorTuning
 
 			// Takes UserSpaceLength bytes starting at UserSpaceStartAddr, plus one trailing byte
 			// for the CRC. Example: length 4 gives a 5-byte buffer with the CRC in index 4.
-			byte length = context.UserSpaceLength;
+			int length = context.UserSpaceLength;
 			byte[] userspace = new byte[length + 1];
 			for (Int32 i = context.UserSpaceStartAddr; i < context.UserSpaceStartAddr + length; i++)
 			{

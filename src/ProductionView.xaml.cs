@@ -8,14 +8,12 @@ using System.IO.Ports;
 using System.Windows.Threading;
 
 using ScottPlot;
-using ScottPlot.Plottables;
 using System.Text.Json.Nodes;
 using System.Diagnostics.Metrics;
 using System.Net.Http.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Net.WebSockets;
-using MotorTuning.NIDAQmx;
 using NLog;
 
 namespace MotorTuning

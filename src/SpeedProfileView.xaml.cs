@@ -452,7 +452,7 @@ public partial class SpeedProfileView : UserControl
     }
 
     /// <summary>
-    /// Hides every overlay and clears the axis captions when no curve is shown (watch mode or no
+    /// Hides every overlay and clears the axis captions when no curve is shown (No Curve mode or no
     /// speed loop). The axis limits are still set at the end of UpdatePlot.
     /// </summary>
     void ClearPlot()
@@ -480,8 +480,8 @@ public partial class SpeedProfileView : UserControl
         var model = App.SpeedProfileViewModel;
         var db_basic = App.TuningContext.DBAll.BasicSettings;
 
-        // Watch mode hides the curve whatever the profile mode is.
-        if (db.CurveMode == CurveMode.Watch)
+        // No Curve mode hides the curve whatever the profile mode is.
+        if (db.CurveMode == CurveMode.NoCurve)
         {
             ClearPlot();
         }
@@ -520,7 +520,7 @@ public partial class SpeedProfileView : UserControl
                 }
                 else
                 {
-                    plot1.Plot.LeftAxis.Label(db_basic.SpeedViewType == SpeedViewType.MotorElectricalFrequency ? "Motor Electrical Frequency (Hz)" : "Motor Mechanical Frequency (RPM)");
+                    plot1.Plot.LeftAxis.Label(db_basic.SpeedViewType == SpeedViewType.Electrical ? "Motor Electrical Frequency (Hz)" : "Motor Mechanical Frequency (RPM)");
                     plot1.Plot.BottomAxis.Label("Input Duty");
                     plot1.Plot.RightAxis.Label("");
                 }
@@ -973,8 +973,8 @@ public partial class SpeedProfileView : UserControl
                 }
                 else
                 {
-                    plot1.Plot.LeftAxis.Label(db_basic.SpeedViewType == SpeedViewType.MotorElectricalFrequency ? "Motor Electrical Frequency (Hz)" : "Motor Mechanical Frequency (RPM)");
-                    plot1.Plot.RightAxis.Label(db_basic.SpeedViewType == SpeedViewType.MotorElectricalFrequency ? "Motor Electrical Frequency (Hz)" : "Motor Mechanical Frequency (RPM)");
+                    plot1.Plot.LeftAxis.Label(db_basic.SpeedViewType == SpeedViewType.Electrical ? "Motor Electrical Frequency (Hz)" : "Motor Mechanical Frequency (RPM)");
+                    plot1.Plot.RightAxis.Label(db_basic.SpeedViewType == SpeedViewType.Electrical ? "Motor Electrical Frequency (Hz)" : "Motor Mechanical Frequency (RPM)");
                 }
 
                 plot1.Plot.BottomAxis.Label("Input Duty");

@@ -686,7 +686,7 @@ namespace MotorTuning
 
                 if (ctx.DBAll.SpeedProfile.CurveMode == CurveMode.PwmRemap)  UiMaxSpeed = 100;
                 else if (sp.CurveMode == CurveMode.PowerLoop || sp.CurveMode == CurveMode.CurrentLoop) UiMaxSpeed = spvm.ToUISpeed(bs.MaxSpeed, false); //Calculate power or current
-                else if (bs.SpeedViewType == SpeedViewType.Raw) UiMaxSpeed = bs.MaxSpeed; //existing maxSpeed otherwise
+                else if (bs.SpeedViewType == SpeedViewType.Electrical) UiMaxSpeed = bs.MaxSpeed; //existing maxSpeed otherwise
                 else UiMaxSpeed = App.TuningContext.DBAll.BasicSettings.PolePairs == 0 ? 0 : ((bs.MaxSpeed) * 60 / App.TuningContext.DBAll.BasicSettings.PolePairs); //SpeedLoopMechanical     
                 return UiMaxSpeed;
             }

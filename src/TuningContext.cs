@@ -496,7 +496,7 @@ namespace MotorTuning
         public string ExportRegister(ExportFormat format)
         {
             StringBuilder str = new StringBuilder();
-            if (format == ExportFormat.I2Ccmd)
+            if (format == ExportFormat.Config)
             {
                 // Export order: 0x19 first, then 0xFC to 0xFE, then 0x03 to 0xFB. Zero registers
                 // are skipped in these groups.
@@ -648,7 +648,7 @@ namespace MotorTuning
             if (ConnectionMode == ConnectionMode.DebuggerBoard)
             {
                 ret = DebuggerSerialI2cWrite(dev_addr, reg_addr, buffer);
-            }else if (connectionMode == ConnectionMode.I2CBus)
+            }else if (connectionMode == ConnectionMode.CH341)
             {
                 ret = I2cbus.Write(dev_addr, reg_addr, buffer);
             }
@@ -725,7 +725,7 @@ namespace MotorTuning
             {
                 (success, reg_bytes) = DebuggerSerialI2cRead(dev_addr, reg_addr, (ushort)read_len);
             }
-            else if (connectionMode == ConnectionMode.I2CBus)
+            else if (connectionMode == ConnectionMode.CH341)
             {
                 (success, reg_bytes) = I2cbus.Read(dev_addr, reg_addr, (ushort)read_len);
             }
