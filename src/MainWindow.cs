@@ -55,7 +55,8 @@ namespace MotorTuning
 			DataContext = new
 			{
 				model,
-				context
+				context,
+				App.BasicSettingsViewModel
 			};
 		}
 
