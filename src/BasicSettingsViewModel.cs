@@ -848,9 +848,9 @@ namespace MotorTuning
                 // = 157.5, and raw 0 gives the ceiling of 432.
                 Temperature = 432.0 - 2.745 * reg_read[18];
 
-                // Copies the first two bytes of the read. The stress test log prints these bytes
-                // when a fault flag is set.
-                _FaultRegister = reg_read[0..2];
+                // Copies the fault flags [0x03] and the warning byte [0x04]. The stress test log
+                // prints these bytes when a fault flag is set.
+                _FaultRegister = reg_read[3..5];
                 RefreshFaultRegister(reg_read);
 
                 // History

@@ -102,6 +102,12 @@ public class DBAll : ObservableRecipient
                 SpeedProfile.LoadJson(speedProfileNode.AsObject());
             }
 
+            var displayFaultNode = jsonNode["DisplayFault"];
+            if (displayFaultNode != null)
+            {
+                DisplayFault.LoadJson(displayFaultNode.AsObject());
+            }
+
             var commonNode = jsonNode["Common"];
             if (commonNode != null)
             {

@@ -273,7 +273,7 @@ public partial class SpeedProfileView : UserControl
                             break;
                         case 2:
                             {
-                                db.SpeedLow = dataY[2];
+                                db.SpeedLow = model.ToDBSpeed(dataY[2]);
                             }
                             break;
                         case 3:
