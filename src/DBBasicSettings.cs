@@ -1819,8 +1819,8 @@ namespace MotorTuning
                 MonitorChartType = Enum.TryParse(typeof(MotorTuning.MonitorChartType), obj["MonitorChartType"]?.GetValue<string>() ?? "", out var _monitorChartType) ? (MotorTuning.MonitorChartType)_monitorChartType : MonitorChartType;
 
                 PolePairs = obj["PolePairs"]?.GetValue<int>() ?? PolePairs;
-                // Quantised against the MaxSpeed in force at this point. Loading MaxSpeed below
-                // re-quantises the threshold against the new maximum.
+                // MaxSpeed comes first: the threshold is quantised in eighths of it.
+                MaxSpeed = obj["MaxSpeed"]?.GetValue<int>() ?? MaxSpeed;
                 BrakeSpeedThreshold = obj["BrakeSpeedThreshold"]?.GetValue<int>() ?? BrakeSpeedThreshold;
                 HallType = Enum.TryParse(typeof(MotorTuning.HallType), obj["HallType"]?.GetValue<string>() ?? "", out var _hallType) ? (MotorTuning.HallType)_hallType : HallType;
                 HallPosition = obj["HallPosition"]?.GetValue<int>() ?? HallPosition;
@@ -1829,7 +1829,6 @@ namespace MotorTuning
                 OverTemperatureThreshold = obj["OverTemperatureThreshold"]?.GetValue<decimal>() ?? OverTemperatureThreshold;
                 CurrentLimit = obj["CurrentLimit"]?.GetValue<decimal>() ?? CurrentLimit;
                 FastStop = obj["FastStop"]?.GetValue<bool>() ?? FastStop;
-                MaxSpeed = obj["MaxSpeed"]?.GetValue<int>() ?? MaxSpeed;
                 FGControl = Enum.TryParse(typeof(MotorTuning.FGControl), obj["FGControl"]?.GetValue<string>() ?? "", out var _fgControl) ? (MotorTuning.FGControl)_fgControl : FGControl;
                 InputPWMPolarity = Enum.TryParse(typeof(MotorTuning.InputPWMPolarity), obj["InputPWMPolarity"]?.GetValue<string>() ?? "", out var _powmPolarity) ? (MotorTuning.InputPWMPolarity)_powmPolarity : InputPWMPolarity;
                 SpeedPinFloatingMode = Enum.TryParse(typeof(MotorTuning.SpeedPinFloatingMode), obj["SpeedPinFloatingMode"]?.GetValue<string>() ?? "", out var _speedPinFloatingMode) ? (MotorTuning.SpeedPinFloatingMode)_speedPinFloatingMode : SpeedPinFloatingMode;
@@ -1890,9 +1889,9 @@ namespace MotorTuning
         }
         public void ResetDB()
         {
-            // Same assignment order as LoadJson. BrakeSpeedThreshold 24 is first quantised against
-            // the current MaxSpeed, then re-quantised when MaxSpeed becomes 192: 24 × 8 / 192 = 1,
-            // so it stays 24. LockReleaseTime 4.92 ends up stored as 4.914.
+            // Same assignment order as LoadJson. MaxSpeed 192 comes first, so BrakeSpeedThreshold
+            // 24 is quantised against it: 24 × 8 / 192 = 1, so it stays 24. LockReleaseTime 4.92
+            // ends up stored as 4.914.
             var context = App.TuningContext;
             {
                 ControlMode = ControlMode.AdjustableSoftSwitch;
@@ -1916,6 +1915,7 @@ namespace MotorTuning
                 MonitorChartType = MonitorChartType.None;
 
                 PolePairs = 2;
+                MaxSpeed = 192;
                 BrakeSpeedThreshold = 24;
                 HallType = HallType.HallSensor;
                 HallPosition = 0;
@@ -1924,7 +1924,6 @@ namespace MotorTuning
                 OverTemperatureThreshold = 157;
                 CurrentLimit = 2.496M;
                 FastStop = false;
-                MaxSpeed = 192;
                 FGControl = FGControl.FGControl_1xFG;
                 InputPWMPolarity = InputPWMPolarity.Positive;
                 SpeedPinFloatingMode = SpeedPinFloatingMode.FullSpeed;

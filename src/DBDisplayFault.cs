@@ -68,13 +68,12 @@ namespace MotorTuning
         }
 
         /// <summary>
-        /// Unlike the other settings this one is held locally, so the getter never reflects the
-        /// device register.
+        /// Like the other settings, the getter reads the device register, bit 2 of register 54.
         /// </summary>
         private bool disableAbnormalKeDetection = false;
         public bool DisableAbnormalKeDetection
         {
-            get => disableAbnormalKeDetection;
+            get => App.TuningContext.ReadRegisterBit(54, 2, 1) == 1;
             set
             {
                 // The register is written even when the value is unchanged, so setting it again

@@ -620,9 +620,9 @@ namespace MotorTuning
                 if (value < 0) value = 0;
                 if (value > 100) value = 100;
 
-                // This truncates rather than rounds; 50 % becomes byte 127, which reads back as
-                // about 49.8 %.
-                byte val = (byte)(value * 255 / 100);
+                // Rounded, so the stored value gives the same byte when it is set again; 50 %
+                // becomes byte 128, which reads back as about 50.2 %.
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x2D, 0x00, 0x08, val);
                 value = val / 255.0 * 100;
                 SetProperty(ref dutyLow, value);
@@ -824,7 +824,7 @@ namespace MotorTuning
                 if ((value < DutyLow) && ((int)value != 0)) value = DutyLow;
                 if (value > 100) value = 100;
 
-                byte val = (byte)(value * 255 / 100);
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x2F, 0x00, 0x08, val);
                 value = val / 255.0 * 100;
                 SetProperty(ref dutyA, value);
@@ -843,7 +843,7 @@ namespace MotorTuning
                 if ((value < DutyLow) && ((int)value != 0)) value = DutyLow;
                 if (value > 100) value = 100;
 
-                byte val = (byte)(value * 255 / 100);
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x30, 0x00, 0x08, val);
                 value = val / 255.0 * 100;
                 SetProperty(ref dutyB, value);
@@ -862,7 +862,7 @@ namespace MotorTuning
                 if ((value < DutyLow) && ((int)value != 0)) value = DutyLow;
                 if (value > 100) value = 100;
 
-                byte val = (byte)(value * 255 / 100);
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x31, 0x00, 0x08, val);
                 
                 value = val / 255.0 * 100;
@@ -884,7 +884,7 @@ namespace MotorTuning
                 if ((value < DutyLow) && ((int)value != 0)) value = DutyLow;
                 if (value > 100) value = 100;
 
-                byte val = (byte)(value * 255 / 100);
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x32, 0x00, 0x08, val);
                 value = val / 255.0 * 100;
                 SetProperty(ref dutyD, value);
@@ -903,7 +903,7 @@ namespace MotorTuning
                 if ((value < DutyLow) && ((int)value != 0)) value = DutyLow;
                 if (value > 100) value = 100;
 
-                byte val = (byte)(value * 255 / 100);
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x33, 0x00, 0x08, val);
                 value = val / 255.0 * 100;
                 SetProperty(ref dutyE, value);
@@ -922,7 +922,7 @@ namespace MotorTuning
                 if ((value < DutyLow) && ((int)value != 0)) value = DutyLow;
                 if (value > 100) value = 100;
 
-                byte val = (byte)(value * 255 / 100);
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
 
                 // While the speed limit is on, register 0x34 holds the low byte of the limit, so
                 // duty F is kept only locally.
@@ -1229,16 +1229,16 @@ namespace MotorTuning
                 // are ignored.
                 EnableSoftOff = false;
                 ClockModeDivMul = FgDividerItem.DIV1_1X;
-                // The duty points are applied before DutyLow, so each is clamped against the
-                // DutyLow that was in effect before this load.
+                // DutyLow and DutyHigh come first, so each duty point is clamped against the
+                // file's DutyLow.
+                if (obj.ContainsKey(nameof(DutyLow))) DutyLow = obj[nameof(DutyLow)]?.GetValue<double>() ?? DutyLow;
+                if (obj.ContainsKey(nameof(DutyHigh))) DutyHigh = obj[nameof(DutyHigh)]?.GetValue<double>() ?? DutyHigh;
                 if (obj.ContainsKey(nameof(DutyA))) DutyA = obj[nameof(DutyA)]?.GetValue<double>() ?? DutyA;
                 if (obj.ContainsKey(nameof(DutyB))) DutyB = obj[nameof(DutyB)]?.GetValue<double>() ?? DutyB;
                 if (obj.ContainsKey(nameof(DutyC))) DutyC = obj[nameof(DutyC)]?.GetValue<double>() ?? DutyC;
                 if (obj.ContainsKey(nameof(DutyD))) DutyD = obj[nameof(DutyD)]?.GetValue<double>() ?? DutyD;
                 if (obj.ContainsKey(nameof(DutyE))) DutyE = obj[nameof(DutyE)]?.GetValue<double>() ?? DutyE;
                 if (obj.ContainsKey(nameof(DutyF))) DutyF = obj[nameof(DutyF)]?.GetValue<double>() ?? DutyF;
-                if (obj.ContainsKey(nameof(DutyLow))) DutyLow = obj[nameof(DutyLow)]?.GetValue<double>() ?? DutyLow;
-                if (obj.ContainsKey(nameof(DutyHigh))) DutyHigh = obj[nameof(DutyHigh)]?.GetValue<double>() ?? DutyHigh;
                 if (obj.ContainsKey(nameof(SpeedA))) SpeedA = obj[nameof(SpeedA)]?.GetValue<double>() ?? SpeedA;
                 if (obj.ContainsKey(nameof(SpeedB))) SpeedB = obj[nameof(SpeedB)]?.GetValue<double>() ?? SpeedB;
                 if (obj.ContainsKey(nameof(SpeedC))) SpeedC = obj[nameof(SpeedC)]?.GetValue<double>() ?? SpeedC;
