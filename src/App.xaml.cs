@@ -31,6 +31,8 @@ namespace MotorTuning
             SystemIntegrationViewModel = new SystemIntegrationViewModel();
             TuningContext.DBAll.InitDb();
             BasicSettingsViewModel.CheckAutoRefreshOption();
+            // The main window writes to the chip as it starts, so the debugger board is found first.
+            TuningContext.ConnectDebugger();
             new MainWindow().Show();
         }
     }

@@ -812,6 +812,8 @@ namespace MotorTuning
             {
                 App.Logger.Warn(ex.Message);
             }
+            // A candidate that does not answer is closed, so a failed scan leaves no port open.
+            CloseDebuggerSerialPort();
             return false;
         }
 
