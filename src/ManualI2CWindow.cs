@@ -162,7 +162,7 @@ namespace MotorTuning
 						bError = true;
 					}
 				}
-				else if ((match = Regex.Match(cmd, @"^\s*([dD])\s+(\d+)$")).Success)
+				else if ((match = Regex.Match(cmd, @"^\s*([dD])\s+(\d+)\s*(\#.*){0,1}$")).Success)
 				{
 					string act = match.Groups[1].Value;
 					int delay = int.Parse(match.Groups[2].Value.Trim());
