@@ -70,7 +70,6 @@ namespace MotorTuning
         /// <summary>
         /// Like the other settings, the getter reads the device register, bit 2 of register 54.
         /// </summary>
-        private bool disableAbnormalKeDetection = false;
         public bool DisableAbnormalKeDetection
         {
             get => App.TuningContext.ReadRegisterBit(54, 2, 1) == 1;
@@ -78,9 +77,9 @@ namespace MotorTuning
             {
                 // The register is written even when the value is unchanged, so setting it again
                 // rewrites bit 2 of register 54.
-                SetProperty(ref disableAbnormalKeDetection, value);
                 var tuningcontext = App.TuningContext;
-                tuningcontext.WriteI2CBit(54, 2, 1, (byte)(disableAbnormalKeDetection ? 1 : 0), false);
+                tuningcontext.WriteI2CBit(54, 2, 1, (byte)(value ? 1 : 0), false);
+                OnPropertyChanged(nameof(DisableAbnormalKeDetection));
             }
         }
 
