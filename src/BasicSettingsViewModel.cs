@@ -775,9 +775,9 @@ namespace MotorTuning
             {
                 // Electrical frequency in Hz is derived from the 16-bit period count in bytes 8
                 // (high) and 7 (low). For example, a raw count of 1000 gives 1e9 / (1000 * 2 * 250
-                // * 40) = 50 Hz. The division is in double arithmetic, so a raw count of 0 does
-                // not throw.
-                ElectricalFrequency = Math.Pow(10, 9) / ((reg_read[8] * 256 + reg_read[7]) * 2 * 250 * 40);
+                // * 40) = 50 Hz. A raw count of 0 means the motor is stopped, so it gives 0 Hz.
+                int periodCount = reg_read[8] * 256 + reg_read[7];
+                ElectricalFrequency = periodCount == 0 ? 0 : Math.Pow(10, 9) / (periodCount * 2 * 250 * 40);
                 if (_TuningContext.DBAll.BasicSettings.PolePairs == 0)
                 {
                     MechanicalFrequency = 0;
@@ -1281,8 +1281,15 @@ namespace MotorTuning
                     {                     
                         speedTestFaultOccured = true;                    
                         // AppendAllText creates the file if it is missing. An empty or invalid log
-                        // path throws on this timer thread.
-                        System.IO.File.AppendAllText(SpeedTestLogPath, $"[{nowString}] Fault Register [0x03]: {_FaultRegister[0]:x2} {_FaultRegister[1]:x2}" + Environment.NewLine);                        
+                        // path throws; it is logged, so the test goes on and the timer is rearmed.
+                        try
+                        {
+                            System.IO.File.AppendAllText(SpeedTestLogPath, $"[{nowString}] Fault Register [0x03]: {_FaultRegister[0]:x2} {_FaultRegister[1]:x2}" + Environment.NewLine);                        
+                        }
+                        catch (Exception ex)
+                        {
+                            App.Logger.Warn(ex.Message);
+                        }
                     }
 
                     // A cycle passes only if no fault was seen during its whole run interval. For

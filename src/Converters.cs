@@ -32,9 +32,9 @@ namespace MotorTuning
         public object ConvertBack(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            // ConvertBack expects the edited text as a string; the cast and parse run before the
-            // null-profile check, so empty or non-numeric input throws instead of returning 0.
-            double ui_duty = double.Parse((string)value);
+            // ConvertBack expects the edited text as a string; empty or non-numeric input is
+            // rejected and leaves the source unchanged.
+            if (!double.TryParse(value as string, out double ui_duty)) return DependencyProperty.UnsetValue;
             if(vm_speed == null) return 0;
 
             double db_duty = vm_speed.ToDBDuty(ui_duty);

@@ -71,6 +71,7 @@ public class DBAll : ObservableRecipient
         var jsonNode = JsonNode.Parse(json);
         if (jsonNode == null)
         {
+            IsLoadingDb = false;
             return false;
         }
         var context = App.TuningContext;

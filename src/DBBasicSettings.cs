@@ -133,8 +133,8 @@ namespace MotorTuning
         public ControlMode ControlMode
         {
             get { return controlMode; }
-            // Only the three listed modes have a register code. Any other mode, including
-            // SensorlessFoc, is replaced by AdjustableSoftSwitch (code 0) before it is written and
+            // Only the four listed modes have a register code, SensorlessFoc being code 1. Any
+            // other mode is replaced by AdjustableSoftSwitch (code 0) before it is written and
             // stored.
             set
             {
@@ -151,6 +151,9 @@ namespace MotorTuning
                             break;
                         case ControlMode.Sine:
                             val = 3;
+                            break;
+                        case ControlMode.SensorlessFoc:
+                            val = 1;
                             break;
                         default:
                             value = ControlMode.AdjustableSoftSwitch;
@@ -1044,7 +1047,7 @@ namespace MotorTuning
                 // Calculate s and n
                 byte s = (byte)(value > 0 ? 1 : 0);  // MSB = more than 0 , byte
 
-                byte n = (byte)(value / 20);
+                byte n = (byte)(Math.Abs(value) / 20);
 
                 // Combine s and n into byte D
                 byte val = (byte)((s << 7) | n);
@@ -1074,7 +1077,7 @@ namespace MotorTuning
                     value = value / 40 * 40;
 
                     byte s = (byte)(value > 0 ? 1 : 0);  // MSB = more than 0 , byte
-                    byte n = (byte)(value / 40);
+                    byte n = (byte)(Math.Abs(value) / 40);
 
                     byte val = (byte)((s << 6) | n);
                     context.WriteI2CBit(64, 0, 7, val);
@@ -1383,7 +1386,8 @@ namespace MotorTuning
                         }
                     }
                 }
-                context.WriteI2CBit(35, 2, 6, (byte)((motorInductanceB << 3) | motorInductanceA));
+                // The 6-bit field holds b in its upper 4 bits and a in its lower 2.
+                context.WriteI2CBit(35, 2, 6, (byte)((motorInductanceB << 2) | motorInductanceA));
                 // The requested inductance is stored, not the value of the chosen code.
                 SetProperty(ref motorInductanceMilliHenry, value, nameof(MotorInductanceMilliHenry));
 

@@ -207,6 +207,7 @@ namespace MotorTuning
                     // The clamp-mode setters overwrite DutyOff1 and DutyOff2 as a side effect.
                     // DutyOff1 and DutyOff2 are therefore assigned after both clamp modes are set.
                     DutyHighClampMode = defaultDutyHighClampMode;
+                    DutyLowClampMode = defaultDutyLowClampMode;
                     DutyLow = defaultDutyLow;
                     DutyHigh = defaultDutyHigh;
                     DutyOff1 = defaultDutyOff1;
@@ -219,7 +220,6 @@ namespace MotorTuning
                     DutyE = defaultDutyE;
                     DutyF = defaultDutyF;
                     
-                    DutyLowClampMode = defaultDutyLowClampMode;
                     PI_KP_INTEGER = defaultPI_KP_INTEGER;
                     PI_KI_INTEGER = defaultPI_KI_INTEGER;
                     
@@ -240,9 +240,10 @@ namespace MotorTuning
                     SpeedE = profileSpeedE[(int)speedProfileMode];
                     SpeedF = profileSpeedF[(int)speedProfileMode];
 
-                    // DutyHighClampMode still resets DutyOff2 here, but DutyOff2 is restored two
-                    // lines later, so the stored value wins.
+                    // The clamp modes still reset DutyOff1 and DutyOff2 here, but both offsets are
+                    // restored a few lines later, so the stored values win.
                     DutyHighClampMode = profileDutyHighClampMode[(int)speedProfileMode];
+                    DutyLowClampMode = profileDutyLowClampMode[(int)speedProfileMode];
                     DutyLow = profileDutyLow[(int)speedProfileMode];
                     DutyHigh = profileDutyHigh[(int)speedProfileMode];
                     DutyOff1 = profileDutyOff1[(int)speedProfileMode];
@@ -255,7 +256,6 @@ namespace MotorTuning
                     DutyE = profileDutyE[(int)speedProfileMode];
                     DutyF = profileDutyF[(int)speedProfileMode];
 
-                    DutyLowClampMode = profileDutyLowClampMode[(int)speedProfileMode];
                     PI_KP_INTEGER = profilePI_KP_INTEGER[(int)speedProfileMode];
                     PI_KI_INTEGER = profilePI_KI_INTEGER[(int)speedProfileMode];
                 }
@@ -644,8 +644,9 @@ namespace MotorTuning
                 if (value > 100) value = 100;
 
                 // Unlike the other duty setters, the value is stored unquantized, so the displayed
-                // value can differ from the value in the register.
-                byte val = (byte)(value * 255 / 100);
+                // value can differ from the value in the register. The byte is rounded, as DutyOff2
+                // rounds DutyHigh for its base.
+                byte val = (byte)Math.Round(value * 255 / 100, MidpointRounding.AwayFromZero);
                 tc.WriteI2CBit(0x2E, 0x00, 0x08, val);
 
                 SetProperty(ref dutyHigh, value);
@@ -1162,13 +1163,15 @@ namespace MotorTuning
             set
             {
                 TuningContext tc = App.TuningContext;
-                // Any toggle, on or off, clears DutyF and SpeedF. This runs while the old
-                // speedLimitEnable is still in effect, so when enabling, the zeros are still
-                // written to 0x34 and 0x3C before the limit takes those registers over.
+                // Any toggle, on or off, clears DutyF and SpeedF. The limit is off while they are
+                // cleared, so the zeros are written to 0x34 and 0x3C: when enabling, before the
+                // limit takes those registers over, and when disabling, over the limit's bytes.
+                speedLimitEnable = false;
                 DutyF = 0;
                 SpeedF = 0;
                 tc.WriteI2CBit(0x40, 0x07, 0x01, (byte)(value ? 1 : 0));
-                SetProperty(ref speedLimitEnable, value);
+                speedLimitEnable = value;
+                OnPropertyChanged(nameof(SpeedLimitEnable));
             }
         }
 

@@ -34,9 +34,10 @@ namespace MotorTuning
 
 			try
 			{
-				// The JSON is serialized before DBSavedVersion and UserSpaceRegisters are set, so
-				// the file written here does not contain the values assigned just below.
+				// GetJson has already put the version and user-space registers set below into the
+				// file's Common node. Only a file that was written marks the database clean.
 				System.IO.File.WriteAllText(path, json);
+				context.modified = false;
 				context.DBAll.Common.DBSavedVersion = context.FullVersion;
 				context.DBAll.Common.UserSpaceRegisters = Convert.ToHexString(userspace);
 
@@ -106,8 +107,6 @@ namespace MotorTuning
 			{
 				this.WriteDBToFile(context.CurrentFile); ;
 			}
-			// Cleared even when the Save As dialog was cancelled.
-			context.modified = false;
 		}
 
 

@@ -128,6 +128,10 @@ namespace MotorTuning
             if (e.PropertyName == "DutyF") OnPropertyChanged("SpeedFEnabled");
             if (e.PropertyName == "DutyHigh") OnPropertyChanged("DutySpeed");
             if (e.PropertyName == "DutyLow") OnPropertyChanged("DutySpeed");
+            // DutySpeed reads the whole curve: every point, offset, clamp mode and stair.
+            if (e.PropertyName != null && (e.PropertyName.StartsWith("Duty") || e.PropertyName.StartsWith("Speed"))) OnPropertyChanged("DutySpeed");
+            // The duty labels read the speed input mode (voltage or duty).
+            if (e.PropertyName == "SpeedInputMode") TriggerAllPropertiesChanged();
 
             // Switching either mode changes every label and every computed value, so all dependent
             // bindings are refreshed together.
