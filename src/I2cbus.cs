@@ -164,34 +164,42 @@ namespace MotorTuning
 
         static public (bool, byte[]) PageRead(byte slave_addr, byte page, byte reg_addr, byte bytes_to_read)
         {
-            bool result = false;
-            byte[] buffer = new byte[bytes_to_read];
+            // Held from the page select to the read, so no other call selects a page in between.
+            lock (i2c_lock)
+            {
+                bool result = false;
+                byte[] buffer = new byte[bytes_to_read];
 
-            // Register 0x00 selects the page, so the page write must succeed before the register
-            // read is aimed at it.
-            result = Write(slave_addr, 0x00, [page]);
-            if (!result)
-            {
-                return (false, buffer);
-            }
-            else
-            {
-                (result, buffer) = Read(slave_addr, reg_addr, bytes_to_read);
-                return (result, buffer);
+                // Register 0x00 selects the page, so the page write must succeed before the
+                // register read is aimed at it.
+                result = Write(slave_addr, 0x00, [page]);
+                if (!result)
+                {
+                    return (false, buffer);
+                }
+                else
+                {
+                    (result, buffer) = Read(slave_addr, reg_addr, bytes_to_read);
+                    return (result, buffer);
+                }
             }
         }
         static public bool PageWrite(byte slave_addr, byte page, byte reg_addr, byte[] buffer)
         {
+            // Held from the page select to the write, so no other call selects a page in between.
+            lock (i2c_lock)
+            {
 
-            bool result = Write(slave_addr, 0x00, [page]);
-            if (!result)
-            {
-                return false;
-            }
-            else
-            {
-                result = Write(slave_addr, reg_addr, buffer);
-                return result;
+                bool result = Write(slave_addr, 0x00, [page]);
+                if (!result)
+                {
+                    return false;
+                }
+                else
+                {
+                    result = Write(slave_addr, reg_addr, buffer);
+                    return result;
+                }
             }
         }
         static public (byte, byte) GetRegistryPageAddr(int reg_linear_addr)
@@ -235,44 +243,48 @@ namespace MotorTuning
 
         static public bool PageWriteBitValue(byte slave_addr, byte page, byte reg_addr, int start_bit, int bit_len, byte value)
         {
-            // Register 0x00 is the page selector, and reg_addr - 1 would underflow, so it is
-            // refused.
-            if (reg_addr == 0x00)
+            // Held from the page select to the write, so no other call selects a page in between.
+            lock (i2c_lock)
             {
-                return false;
-            }
+                // Register 0x00 is the page selector, and reg_addr - 1 would underflow, so it is
+                // refused.
+                if (reg_addr == 0x00)
+                {
+                    return false;
+                }
 
-            bool result = false;
-            result = Write(slave_addr, 0x00, [page]);
-            if (!result)
-            {
-                return false;
-            }
-            //read reg_addr-1 and reg_addr (two bytes)
-            (result, byte[] buffer) = Read(slave_addr, (byte)(reg_addr - 1), 2);
+                bool result = false;
+                result = Write(slave_addr, 0x00, [page]);
+                if (!result)
+                {
+                    return false;
+                }
+                //read reg_addr-1 and reg_addr (two bytes)
+                (result, byte[] buffer) = Read(slave_addr, (byte)(reg_addr - 1), 2);
             
-            if (!result)
-            {
-                return false;
+                if (!result)
+                {
+                    return false;
+                }
+
+                // write reg_addr only change the bits
+                byte[] byteForBitArray = { buffer[1] };
+                BitArray toggle_bits = new BitArray(byteForBitArray);
+                BitArray bits_value = new BitArray(new byte[] { value });
+                // start_bit + bit_len must stay within 8, or the BitArray index throws; only the
+                // low bit_len bits of value are used.
+                for (int i = 0; i < bit_len; i++)
+                {
+                    toggle_bits[start_bit + i] = bits_value[i];
+                }
+
+                toggle_bits.CopyTo(byteForBitArray, 0);
+
+                result = Write(slave_addr, reg_addr, byteForBitArray);
+
+                return result;
+
             }
-
-            // write reg_addr only change the bits
-            byte[] byteForBitArray = { buffer[1] };
-            BitArray toggle_bits = new BitArray(byteForBitArray);
-            BitArray bits_value = new BitArray(new byte[] { value });
-            // start_bit + bit_len must stay within 8, or the BitArray index throws; only the low
-            // bit_len bits of value are used.
-            for (int i = 0; i < bit_len; i++)
-            {
-                toggle_bits[start_bit + i] = bits_value[i];
-            }
-
-            toggle_bits.CopyTo(byteForBitArray, 0);
-
-            result = Write(slave_addr, reg_addr, byteForBitArray);
-
-            return result;
-
         }
 
     }

@@ -46,6 +46,10 @@ namespace MotorTuning
 		/// of creating another.
 		/// </summary>
 		I2cConsoleWindow? i2cConsoleWindow;
+		/// <summary>
+		/// The USB insertion watcher, started at initialization and stopped when the window closes.
+		/// </summary>
+		ManagementEventWatcher? watcher;
 
 		public MainWindow()
 		{
@@ -66,6 +70,8 @@ namespace MotorTuning
 		/// </summary>
 		public void OnWindowClosing(object sender, CancelEventArgs e)
 		{
+			watcher?.Stop();
+			watcher?.Dispose();
 			//write registry
 			if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
 			{
@@ -229,7 +235,7 @@ namespace MotorTuning
 			App.MainWindowModel.Window_Startup();
 
 			//watch for USB insertion
-			ManagementEventWatcher watcher = new ManagementEventWatcher();
+			watcher = new ManagementEventWatcher();
 			// WMI polls every 2 seconds for new Win32_USBHub instances. EventArrived fires on a
 			// WMI thread, not the UI thread.
 			WqlEventQuery query = new WqlEventQuery("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBHub'");
@@ -312,24 +318,33 @@ namespace MotorTuning
 
 			}
 			JsonObject? updateObj = null;
-			if (updateJson != null)
+			// A reply that is not JSON, or whose version_num is not a string holding an integer,
+			// also counts as no update.
+			try
 			{
-				JsonNode? updateNode = JsonNode.Parse(updateJson);
-				if (updateNode != null)
+				if (updateJson != null)
 				{
-					updateObj = updateNode.AsObject();
-					if (updateObj["version_num"] is JsonValue updateVersionNum)
+					JsonNode? updateNode = JsonNode.Parse(updateJson);
+					if (updateNode != null)
 					{
-						// version_num must arrive as a JSON string holding an integer; an update
-						// is offered only when it is strictly greater than the local
-						// Version.version_num.
-						long version_num_latest = long.Parse(updateVersionNum.GetValue<String>());
-						if (version_num_latest > Version.version_num)
+						updateObj = updateNode.AsObject();
+						if (updateObj["version_num"] is JsonValue updateVersionNum)
 						{
-							update = true;
+							// version_num must arrive as a JSON string holding an integer; an update
+							// is offered only when it is strictly greater than the local
+							// Version.version_num.
+							long version_num_latest = long.Parse(updateVersionNum.GetValue<String>());
+							if (version_num_latest > Version.version_num)
+							{
+								update = true;
+							}
 						}
 					}
 				}
+			}
+			catch (Exception)
+			{
+
 			}
 			if (update)
 			{

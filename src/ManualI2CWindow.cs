@@ -52,7 +52,7 @@ namespace MotorTuning
 			{
 				String path_name = openFileDialog.FileName;
 				StringBuilder stringBuilder = new StringBuilder();
-				StreamReader sr = new StreamReader(path_name);
+				using StreamReader sr = new StreamReader(path_name);
 				string? line;
 				while ((line = sr.ReadLine()) != null)
 				{
@@ -62,9 +62,14 @@ namespace MotorTuning
 			}
 		}
 
+		/// <summary>
+		/// The script that is running, if any; Run is disabled until it has finished.
+		/// </summary>
+		Thread? runThread;
+
 		private void RunCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = true;
+			e.CanExecute = runThread == null || !runThread.IsAlive;
 		}
 
 		/// <summary>
@@ -198,9 +203,9 @@ namespace MotorTuning
 			// skips.
 			string[] commands = model.BulkI2cCommands.Split(seperatingStrings, StringSplitOptions.None);
 			// Each Run starts a new thread without waiting, and the result text is cleared right
-			// away.
-			Thread t = new Thread(new ParameterizedThreadStart(BulkRunThread));
-			t.Start(commands);
+			// away. Run is disabled while that thread is alive, so two scripts never interleave.
+			runThread = new Thread(new ParameterizedThreadStart(BulkRunThread));
+			runThread.Start(commands);
 		}
 
 	}

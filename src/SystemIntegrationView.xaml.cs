@@ -400,7 +400,7 @@ namespace MotorTuning
         /// <summary>
         /// User-space burn. Register 2 is captured before engineering mode is entered, and the
         /// finally block writes it back on every exit, including the early returns after a failed
-        /// read or timeout and any exception.
+        /// read, write or timeout and any exception.
         /// </summary>
         private void ProgramToEfuse_Executed(object sender, ExecutedRoutedEventArgs e)
         {
@@ -443,7 +443,8 @@ namespace MotorTuning
                     int step = 8; // 每次写8字节
                     // Writes 8-byte chunks at rising addresses; a length of 20 would give chunks
                     // of 8, 8 and 4. Start address plus offset is cast to byte, so the user space
-                    // must end below 0x100.
+                    // must end below 0x100. A chunk that fails stops the burn before it is
+                    // triggered.
                     for (int i = 0; i < Items.Length; i += step)
                     {
                         int start = i;
@@ -451,6 +452,11 @@ namespace MotorTuning
                         if (end > Items.Length) end = Items.Length;
                         // 写入地址递增
                         written = tuningContext.WriteI2C((byte)(tuningContext.UserSpaceStartAddr + start), Items[start..end]);
+                        if (!written)
+                        {
+                            MessageBox.Show("Write User Space Error.");
+                            return;
+                        }
                     }
                 }
 

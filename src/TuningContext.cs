@@ -71,15 +71,15 @@ namespace MotorTuning
         }
 
         /// <summary>
-        /// Zeroes all 255 cached registers. Each one is then written to I2cbus as a separate
-        /// one-byte transfer.
+        /// Zeroes all 255 cached registers. Each one is then written to the chip, through the
+        /// connection in use, as a separate one-byte transfer.
         /// </summary>
         public void ResetRegister()
         {
             for (int i = 0; i < Register.Length; i++)
             {
                 Register[i] = 0;
-                I2cbus.Write(device_address, (byte)i, new byte[] { 0 });
+                WriteI2CWithDeviceAddress(device_address, (byte)i, new byte[] { 0 });
             }
             OnPropertyChanged(nameof(Register));
         }
@@ -465,6 +465,7 @@ namespace MotorTuning
         {
             // Cleared before sending, so any writes made during the commit go straight out.
             batch_write = false;
+            bool success = true;
 
             AddI2cCmd(Environment.NewLine + "# Batch Write Start");
 
@@ -474,9 +475,9 @@ namespace MotorTuning
             {
                 if (i != 0x01 && i != 2)
                 {
-                    // Write results are ignored, so the commit reports true even when a transfer
-                    // fails.
-                    WriteI2CWithDeviceAddress(device_address, i, new byte[] { Register[i] });
+                    // Every register is sent even after a failed transfer; the commit then
+                    // reports false.
+                    success &= WriteI2CWithDeviceAddress(device_address, i, new byte[] { Register[i] });
                 }
             }
 
@@ -484,13 +485,13 @@ namespace MotorTuning
             {
                 if (i == 0x01 || i == 2)
                 {
-                    WriteI2CWithDeviceAddress(device_address, i, new byte[] { Register[i] });
+                    success &= WriteI2CWithDeviceAddress(device_address, i, new byte[] { Register[i] });
                 }
             }
 
             AddI2cCmd(Environment.NewLine + "# Batch Write End");
             batch_regs.Clear();
-            return true;
+            return success;
         }
 
         public string ExportRegister(ExportFormat format)
@@ -820,12 +821,13 @@ namespace MotorTuning
         public bool ConnectDebuggerSerialPort(string[] ports)
         {
             // Tries the ports in the given order and stops at the first one that answers as the
-            // debugger.
+            // debugger; false when none does.
+            bool success = false;
             for (int i = 0; i < ports.Length; i++)
             {
                 App.Logger.Info("Try to connect to port: " + ports[i]);
                 string portname = ports[i];
-                bool success = TryConnectSerialPort(portname);
+                success = TryConnectSerialPort(portname);
                 App.Logger.Info(portname + " " + success.ToString());
                 if (success)
                 {
@@ -833,7 +835,7 @@ namespace MotorTuning
                 }
             }
 
-            return true;
+            return success;
         }
 
         public bool CloseDebuggerSerialPort()

@@ -167,87 +167,104 @@ namespace MotorTuning
             string tempZipFile = Path.Combine(tempDir, "tmp.zip");
 
 
-            using (var client = new HttpClient())
+            // A failed download, verification or move shows its error and closes the window, and
+            // the temp folder is removed on every exit.
+            try
             {
-                // ResponseHeadersRead returns once headers arrive, so the body streams in 8 KB
-                // blocks instead of being buffered whole. .Result blocks the UI thread until then.
-                using (var response = client.GetAsync(DownloadUrl, HttpCompletionOption.ResponseHeadersRead).Result)
+                using (var client = new HttpClient())
                 {
-                    try
+                    // ResponseHeadersRead returns once headers arrive, so the body streams in 8
+                    // KB blocks instead of being buffered whole. .Result blocks the UI thread
+                    // until then.
+                    using (var response = client.GetAsync(DownloadUrl, HttpCompletionOption.ResponseHeadersRead).Result)
                     {
-                        response.EnsureSuccessStatusCode();
-                    }
-                    catch (Exception ex)
-                    {
-                        MessageBox.Show(ex.ToString());
-                    }
-                    var totalBytes = response.Content.Headers.ContentLength;
-                    // A missing or zero Content-Length switches the bar to indeterminate and skips
-                    // the percentage below.
-                    if (totalBytes == null || totalBytes == 0)
-                    {
-                        DownloadLengthUnknown = true;
-                    }
-                    else
-                    {
-                        DownloadLengthUnknown = false;
-                    }
-
-                    using (var contentStream = await response.Content.ReadAsStreamAsync())
-                    {
-                        using (var fileStream = new FileStream(tempZipFile, FileMode.Create, FileAccess.Write, FileShare.None, 8192, true))
+                        try
                         {
-                            var totalRead = 0L;
-                            var buffer = new byte[8192];
-                            var isMoreToRead = true;
+                            response.EnsureSuccessStatusCode();
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.ToString());
+                            this.Close();
+                            return;
+                        }
+                        var totalBytes = response.Content.Headers.ContentLength;
+                        // A missing or zero Content-Length switches the bar to indeterminate and
+                        // skips the percentage below.
+                        if (totalBytes == null || totalBytes == 0)
+                        {
+                            DownloadLengthUnknown = true;
+                        }
+                        else
+                        {
+                            DownloadLengthUnknown = false;
+                        }
 
-                            do
+                        using (var contentStream = await response.Content.ReadAsStreamAsync())
+                        {
+                            using (var fileStream = new FileStream(tempZipFile, FileMode.Create, FileAccess.Write, FileShare.None, 8192, true))
                             {
-                                var read = await contentStream.ReadAsync(buffer, 0, buffer.Length);
-                                if (read == 0)
-                                {
-                                    isMoreToRead = false;
-                                }
-                                else
-                                {
-                                    await fileStream.WriteAsync(buffer, 0, read);
+                                var totalRead = 0L;
+                                var buffer = new byte[8192];
+                                var isMoreToRead = true;
 
-                                    totalRead += read;
-                                    if (totalBytes != null && totalBytes != 0)
+                                do
+                                {
+                                    var read = await contentStream.ReadAsync(buffer, 0, buffer.Length);
+                                    if (read == 0)
                                     {
-                                        // For example, 3,000,000 of 12,000,000 bytes gives 25. The
-                                        // value only rises, so each notification marks a new whole
-                                        // percent.
-                                        long value = totalRead * 100 / (long)totalBytes;
-                                        if (value > this.DownloadPercentage)
+                                        isMoreToRead = false;
+                                    }
+                                    else
+                                    {
+                                        await fileStream.WriteAsync(buffer, 0, read);
+
+                                        totalRead += read;
+                                        if (totalBytes != null && totalBytes != 0)
                                         {
-                                            this.DownloadPercentage = (int)value;
+                                            // For example, 3,000,000 of 12,000,000 bytes gives
+                                            // 25. The value only rises, so each notification
+                                            // marks a new whole percent.
+                                            long value = totalRead * 100 / (long)totalBytes;
+                                            if (value > this.DownloadPercentage)
+                                            {
+                                                this.DownloadPercentage = (int)value;
+                                            }
                                         }
                                     }
                                 }
+                                while (isMoreToRead);
                             }
-                            while (isMoreToRead);
                         }
                     }
                 }
-            }
 
-            if (!VerifyDownloadedFile(tempZipFile, PackageSha256))
-            {
-                MessageBox.Show("File Verified Failure.");
-                this.Close();
-                return;
-            }
-            try
-            {
-                File.Move(tempZipFile, sfd.FileName, true);
+                if (!VerifyDownloadedFile(tempZipFile, PackageSha256))
+                {
+                    MessageBox.Show("File Verified Failure.");
+                    this.Close();
+                    return;
+                }
+                try
+                {
+                    File.Move(tempZipFile, sfd.FileName, true);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    this.Close();
+                    return;
+                }
+                MessageBox.Show("Downloaded file saved to " + sfd.FileName);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
-            MessageBox.Show("Downloaded file saved to " + sfd.FileName);
-
+            finally
+            {
+                Directory.Delete(tempDir, true);
+            }
 
             this.Close();
         }

@@ -53,6 +53,10 @@ namespace MotorTuning
         private int baud_rate = 115200;
         private StopBits stopbits = StopBits.One;
         private int databits = 8;
+        /// <summary>
+        /// How long a read waits for the programmer's reply before it gives up, in milliseconds.
+        /// </summary>
+        private int read_timeout = 1000;
         public WeltevelBurner()
         {
         }
@@ -68,7 +72,7 @@ namespace MotorTuning
             try
             {
 
-                SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits);
+                using SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits) { ReadTimeout = read_timeout };
                 serialPort.Open();
 
                 byte[] command = { 0xAA, 0x32, 161, 0, 0, 0, 0, 118, 227 };
@@ -109,7 +113,7 @@ namespace MotorTuning
             try
             {
 
-                SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits);
+                using SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits) { ReadTimeout = read_timeout };
                 serialPort.Open();
 
                 byte[] command = { 0xAA, 0x32, 162, 0, 0, 0, 0, 118, 227 };
@@ -152,7 +156,7 @@ namespace MotorTuning
             try
             {
 
-                SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits);
+                using SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits) { ReadTimeout = read_timeout };
                 serialPort.Open();
 
                 string command = "AT RD_CODE_INFO";
@@ -231,7 +235,7 @@ namespace MotorTuning
             try
             {
 
-                SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits);
+                using SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits);
                 serialPort.Open();
 
 
@@ -292,7 +296,7 @@ namespace MotorTuning
             try
             {
 
-                SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits);
+                using SerialPort serialPort = new SerialPort(port_name, baud_rate, parity, databits, stopbits) { ReadTimeout = read_timeout };
                 serialPort.Open();
 
                 byte[] command = { 0xAA, 0x32, 165, 0, 0x00, 0x01, 0x00, 0, 118, 227 };

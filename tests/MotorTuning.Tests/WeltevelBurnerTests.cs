@@ -88,4 +88,15 @@ public sealed class WeltevelBurnerTests : IDisposable
         Assert.Equal("OK", burner.BurnChip(burnerPort));
         Assert.Equal(new byte[] { 0xAA, 0x32, 165, 0, 0x00, 0x01, 0x00, 0, 118, 227 }, await request);
     }
+
+    [Fact]
+    public async Task ASilentProgrammerFailsTheVersionQueryAndTheBurnInsteadOfHanging()
+    {
+        var burner = new WeltevelBurner();
+        var (result, version) = await Task.Run(() => burner.GetHWVersion(burnerPort)).WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.NotEqual("OK", result);
+        Assert.Equal("(null)", version);
+
+        Assert.NotEqual("OK", await Task.Run(() => burner.BurnChip(burnerPort)).WaitAsync(TimeSpan.FromSeconds(10)));
+    }
 }
