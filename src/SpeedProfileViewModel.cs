@@ -126,9 +126,8 @@ namespace MotorTuning
             if (e.PropertyName == "DutyD") OnPropertyChanged("SpeedDEnabled");
             if (e.PropertyName == "DutyE") OnPropertyChanged("SpeedEEnabled");
             if (e.PropertyName == "DutyF") OnPropertyChanged("SpeedFEnabled");
-            if (e.PropertyName == "DutyHigh") OnPropertyChanged("DutySpeed");
-            if (e.PropertyName == "DutyLow") OnPropertyChanged("DutySpeed");
-            // DutySpeed reads the whole curve: every point, offset, clamp mode and stair.
+            // DutySpeed reads the whole curve: every point (High and Low among them), offset,
+            // clamp mode and stair.
             if (e.PropertyName != null && (e.PropertyName.StartsWith("Duty") || e.PropertyName.StartsWith("Speed"))) OnPropertyChanged("DutySpeed");
             // The duty labels read the speed input mode (voltage or duty).
             if (e.PropertyName == "SpeedInputMode") TriggerAllPropertiesChanged();
