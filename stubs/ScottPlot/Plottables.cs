@@ -20,9 +20,20 @@ namespace ScottPlot.Plottable
         public bool IsVisible { get; set; } = true;
     }
 
-    public class VLine : IPlottable
+    /// <summary>
+    /// A horizontal or vertical guide line that spans only from Min to Max.
+    /// </summary>
+    public abstract class AxisLine : IPlottable
     {
-        public double X { get; set; }
+        protected AxisLine(bool isHorizontal)
+        {
+        }
+
+        /// <summary>
+        /// Y for a horizontal line, X for a vertical one.
+        /// </summary>
+        public double Position { get; set; }
+        public double Min { get; set; } = double.NegativeInfinity;
         public double Max { get; set; } = double.PositiveInfinity;
         public Color Color { get; set; }
         public float LineWidth { get; set; } = 1;
@@ -33,6 +44,20 @@ namespace ScottPlot.Plottable
         public Color PositionLabelBackground { get; set; }
         public Axis? PositionLabelAxis { get; set; }
         public Func<double, string> PositionFormatter { get; set; } = position => position.ToString();
+        public bool PositionLabelOppositeAxis { get; set; }
+    }
+
+    public class VLine : AxisLine
+    {
+        public VLine() : base(isHorizontal: false)
+        {
+        }
+
+        public double X
+        {
+            get => Position;
+            set => Position = value;
+        }
     }
 
     public class ScatterPlot : IPlottable

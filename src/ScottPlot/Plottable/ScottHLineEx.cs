@@ -2,7 +2,7 @@ using ScottPlot;
 
 namespace ScottPlot.Plottable
 {
-    class ScottHLineEx : ScottAxisLineEx
+    class ScottHLineEx : AxisLine
     {
         /// <summary>
         /// Y axis position

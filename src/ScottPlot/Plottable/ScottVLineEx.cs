@@ -2,7 +2,7 @@ using ScottPlot;
 
 namespace ScottPlot.Plottable
 {
-    class ScottVLineEx : ScottAxisLineEx
+    class ScottVLineEx : AxisLine
     {
         /// <summary>
         /// X axis position
