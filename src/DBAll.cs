@@ -30,8 +30,8 @@ public class DBAll : ObservableRecipient
         var options = new System.Text.Json.JsonSerializerOptions();
         options.Converters.Add(new JsonStringEnumConverter());
         options.WriteIndented = true;
-        var jbs = JsonSerializer.SerializeToNode(this, options);
-        var jsonObject = jbs.AsObject();
+        var jsonNode = JsonSerializer.SerializeToNode(this, options);
+        var jsonObject = jsonNode.AsObject();
         var tempContext = App.TuningContext;
         // The buffer holds the user register block plus one trailing byte for the CRC-8, e.g. a
         // length of 16 gives 17 bytes and 34 hex characters.

@@ -89,7 +89,7 @@ namespace MotorTuning
         private DynTime dynTime;
         private bool i2cDirectionControlEnable;
         private DirectSelect directSelect;
-        private int deatTime;
+        private int deadTime;
         private int slewRate;
         private double lockReleaseTime;
         private int retryCycles;
@@ -446,16 +446,16 @@ namespace MotorTuning
                 // Converts ohms to an 11-bit code in units of PhaseResistanceLSBMilliOhm,
                 // truncated and capped at 2047. Example: 1.234 Ω at 10 mΩ is 123.4, so the code is
                 // 123. The top of the range is 20.47 Ω.
-                uint value1 = (uint)(value * 1000 / PhaseResistanceLSBMilliOhm);
+                uint resistanceCode = (uint)(value * 1000 / PhaseResistanceLSBMilliOhm);
 
-                if (value1 > 2047) value1 = 2047;
+                if (resistanceCode > 2047) resistanceCode = 2047;
 
                 var context = App.TuningContext;
                 // The low 8 bits go to register 32 and the upper 3 bits to register 33 bits 0–2.
-                context.WriteI2CBit(32, 0, 8, (byte)(value1 & 0xff));
-                context.WriteI2CBit(33, 0, 3, (byte)(value1 >> 8));
+                context.WriteI2CBit(32, 0, 8, (byte)(resistanceCode & 0xff));
+                context.WriteI2CBit(33, 0, 3, (byte)(resistanceCode >> 8));
                 // The stored value is rebuilt from the code: 123 × 10 / 1000 = 1.23 Ω.
-                SetProperty(ref _PhaseResistanceOhm, value1 * PhaseResistanceLSBMilliOhm / 1000, nameof(PhaseResistanceOhm));
+                SetProperty(ref _PhaseResistanceOhm, resistanceCode * PhaseResistanceLSBMilliOhm / 1000, nameof(PhaseResistanceOhm));
 
                 if (ControlMode == ControlMode.SensorlessFoc)
                     CalculateLeadTimeFactor();
@@ -644,33 +644,33 @@ namespace MotorTuning
             {
                 var context = App.TuningContext;
 
-                int alignFrequencyFactorEnum, alignFrequencyFactorFactorB;
+                int alignFrequencyExponent, alignFrequencyMantissa;
                 // The value is encoded as a 4-bit mantissa B and a 2-bit exponent E, with value ≈
                 // B × 2^E. B is shifted right by E and capped at 15. Example: 40 gives E = 2, B =
                 // 10, so the code is (10 << 2) | 2 = 42. 200 gives E = 3, B = 25, which is capped
                 // to 15.
                 if (value < 16)
                 {
-                    alignFrequencyFactorEnum = 0;
-                    alignFrequencyFactorFactorB = value;
+                    alignFrequencyExponent = 0;
+                    alignFrequencyMantissa = value;
                 }
                 else if (value < 32)
                 {
-                    alignFrequencyFactorEnum = 1;
-                    alignFrequencyFactorFactorB = value >> 1;
+                    alignFrequencyExponent = 1;
+                    alignFrequencyMantissa = value >> 1;
                 }
                 else if (value < 64)
                 {
-                    alignFrequencyFactorEnum = 2;
-                    alignFrequencyFactorFactorB = value >> 2;
+                    alignFrequencyExponent = 2;
+                    alignFrequencyMantissa = value >> 2;
                 }
                 else
                 {
-                    alignFrequencyFactorEnum = 3;
-                    alignFrequencyFactorFactorB = value >> 3;
+                    alignFrequencyExponent = 3;
+                    alignFrequencyMantissa = value >> 3;
                 }
-                if (alignFrequencyFactorFactorB > 15) alignFrequencyFactorFactorB = 15;
-                byte aligncmd = (byte)((alignFrequencyFactorFactorB << 2) | alignFrequencyFactorEnum);
+                if (alignFrequencyMantissa > 15) alignFrequencyMantissa = 15;
+                byte aligncmd = (byte)((alignFrequencyMantissa << 2) | alignFrequencyExponent);
                 context.WriteI2CBit(58, 2, 6, aligncmd);
                 // The requested value is stored as given, not rebuilt from B and E.
                 SetProperty(ref alignFrequencyFactor, value, nameof(AlignFrequencyFactor));
@@ -745,7 +745,7 @@ namespace MotorTuning
 
         public int DeadTime
         {
-            get { return deatTime; }
+            get { return deadTime; }
             set
             {
                 var context = App.TuningContext;
@@ -761,7 +761,7 @@ namespace MotorTuning
                 if (val > 0xf) val = 0xf;
                 context.WriteI2CBit(35, 0, 4, (byte)val);
                 value = ((val + 1) * 40);
-                SetProperty(ref deatTime, value, nameof(DeadTime));
+                SetProperty(ref deadTime, value, nameof(DeadTime));
             }
         }
 
@@ -1404,22 +1404,22 @@ namespace MotorTuning
             {
                 var context = App.TuningContext;
 
-                int sleepVaule = 0;
+                int sleepValue = 0;
                 int shutdownValue = 0;
                 // Two bits in different registers encode the mode: standby clears both, sleep sets
                 // register 32 bit 7, and disable sets register 63 bit 7.
                 switch (value)
                 {
                     case LowPowerMode.LowPowerMode_Standby:
-                        shutdownValue = 0; sleepVaule = 0; break;
+                        shutdownValue = 0; sleepValue = 0; break;
                     case LowPowerMode.LowPowerMode_Sleep:
-                        shutdownValue = 0; sleepVaule = 1; break;
+                        shutdownValue = 0; sleepValue = 1; break;
                     case LowPowerMode.LowPowerMode_Disable:
-                        sleepVaule = 0; shutdownValue = 1; break;
+                        sleepValue = 0; shutdownValue = 1; break;
                 }
 
                 context.WriteI2CBit(63, 7, 1, (byte)shutdownValue);
-                context.WriteI2CBit(32, 7, 1, (byte)sleepVaule);
+                context.WriteI2CBit(32, 7, 1, (byte)sleepValue);
                 SetProperty(ref lowPowerMode, value, nameof(LowPowerMode));
             }
         }
@@ -1730,11 +1730,11 @@ namespace MotorTuning
                 // Limits are in steps of 0.156 ((index + 1) × 0.156), and the index is the
                 // register code. Example: 1.0 is closest to 0.936, which is code 5.
                 decimal[] currentLimitTrim10mohmlist = new decimal[] { 0.156M, 0.312M, 0.468M, 0.624M, 0.78M, 0.936M, 1.092M, 1.248M, 1.404M, 1.56M, 1.716M, 1.872M, 2.028M, 2.184M, 2.34M, 2.496M };
-                int value1 = Utils.FindClosestElementIndex(currentLimitTrim10mohmlist, value);
+                int currentLimitCode = Utils.FindClosestElementIndex(currentLimitTrim10mohmlist, value);
 
                 var context = App.TuningContext;
                 {
-                    context.WriteI2CBit(35, 4, 4, (byte)(value1));
+                    context.WriteI2CBit(35, 4, 4, (byte)(currentLimitCode));
                 }
                 {
                     // Setting a limit also resets the current-sense gain field and register 33 bit
@@ -1743,7 +1743,7 @@ namespace MotorTuning
                     context.WriteI2CBit(33, 2, 1, (byte)(0));
                 }
 
-                SetProperty(ref currentLimit, currentLimitTrim10mohmlist[value1], nameof(CurrentLimit));
+                SetProperty(ref currentLimit, currentLimitTrim10mohmlist[currentLimitCode], nameof(CurrentLimit));
             }
         }
         public int CS_GAIN = 0;//0:1xGain  1:2Gain
@@ -1777,13 +1777,13 @@ namespace MotorTuning
             {
                 //overtemperature threshold
                 decimal[] overTemperatureThresholdList = new decimal[] { 157, 140.4M, 127.4M, 110.2M };
-                int regVlaue = Utils.FindClosestElementIndex(overTemperatureThresholdList, value);
+                int regValue = Utils.FindClosestElementIndex(overTemperatureThresholdList, value);
                 {
                     var context = App.TuningContext;
-                    context.WriteI2CBit(37, 6, 2, (byte)regVlaue);
+                    context.WriteI2CBit(37, 6, 2, (byte)regValue);
 
                 }
-                SetProperty(ref overTemperatureThreshold, overTemperatureThresholdList[regVlaue], nameof(OverTemperatureThreshold));
+                SetProperty(ref overTemperatureThreshold, overTemperatureThresholdList[regValue], nameof(OverTemperatureThreshold));
             }
         }
 
@@ -1834,7 +1834,7 @@ namespace MotorTuning
                 CurrentLimit = obj["CurrentLimit"]?.GetValue<decimal>() ?? CurrentLimit;
                 FastStop = obj["FastStop"]?.GetValue<bool>() ?? FastStop;
                 FGControl = Enum.TryParse(typeof(MotorTuning.FGControl), obj["FGControl"]?.GetValue<string>() ?? "", out var _fgControl) ? (MotorTuning.FGControl)_fgControl : FGControl;
-                InputPWMPolarity = Enum.TryParse(typeof(MotorTuning.InputPWMPolarity), obj["InputPWMPolarity"]?.GetValue<string>() ?? "", out var _powmPolarity) ? (MotorTuning.InputPWMPolarity)_powmPolarity : InputPWMPolarity;
+                InputPWMPolarity = Enum.TryParse(typeof(MotorTuning.InputPWMPolarity), obj["InputPWMPolarity"]?.GetValue<string>() ?? "", out var _pwmPolarity) ? (MotorTuning.InputPWMPolarity)_pwmPolarity : InputPWMPolarity;
                 SpeedPinFloatingMode = Enum.TryParse(typeof(MotorTuning.SpeedPinFloatingMode), obj["SpeedPinFloatingMode"]?.GetValue<string>() ?? "", out var _speedPinFloatingMode) ? (MotorTuning.SpeedPinFloatingMode)_speedPinFloatingMode : SpeedPinFloatingMode;
                 LowPowerMode = Enum.TryParse(typeof(MotorTuning.LowPowerMode), obj["LowPowerMode"]?.GetValue<string>() ?? "", out var _lowPowerMode) ? (MotorTuning.LowPowerMode)_lowPowerMode : LowPowerMode;
                 DeadTime = obj["DeadTime"]?.GetValue<int>() ?? DeadTime;

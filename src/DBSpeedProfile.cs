@@ -376,43 +376,43 @@ namespace MotorTuning
         public void UpdateSpeedRegisters()
         {
             TuningContext tc = App.TuningContext;
-            int mspsd = tc.DBAll.BasicSettings.MaxSpeed;
+            int fullScaleSpeed = tc.DBAll.BasicSettings.MaxSpeed;
 
             if (this.CurveMode == CurveMode.PwmRemap)
             {
                 // In PwmRemap the speed points are percentages, so the full scale is fixed at 100.
-                mspsd = 100;
+                fullScaleSpeed = 100;
             }
 
             // Values are clamped to full scale first. A value above full scale would give more
             // than 255, and the cast to byte would not saturate.
-            if (speedHigh > mspsd)
-                speedHigh = mspsd;
-            if (speedLow > mspsd)
-                speedLow = mspsd;
-            if (speedA > mspsd)
-                speedA = mspsd;
-            if (speedB > mspsd)
-                speedB = mspsd;
-            if (speedC > mspsd)
-                speedC = mspsd;
-            if (speedD > mspsd)
-                speedD = mspsd;
-            if (speedE > mspsd)
-                speedE = mspsd;
-            if (speedF > mspsd)
-                speedF = mspsd;
+            if (speedHigh > fullScaleSpeed)
+                speedHigh = fullScaleSpeed;
+            if (speedLow > fullScaleSpeed)
+                speedLow = fullScaleSpeed;
+            if (speedA > fullScaleSpeed)
+                speedA = fullScaleSpeed;
+            if (speedB > fullScaleSpeed)
+                speedB = fullScaleSpeed;
+            if (speedC > fullScaleSpeed)
+                speedC = fullScaleSpeed;
+            if (speedD > fullScaleSpeed)
+                speedD = fullScaleSpeed;
+            if (speedE > fullScaleSpeed)
+                speedE = fullScaleSpeed;
+            if (speedF > fullScaleSpeed)
+                speedF = fullScaleSpeed;
 
             // If MaxSpeed is 0, the division gives NaN or infinity. Negative speeds are not
             // clamped.
-            byte hex_SpeedLow = (byte)Math.Round(speedLow / (double)mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedHigh = (byte)Math.Round(speedHigh / (double)mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedA = (byte)Math.Round(speedA / mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedB = (byte)Math.Round(speedB / mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedC = (byte)Math.Round(speedC / mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedD = (byte)Math.Round(speedD / mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedE = (byte)Math.Round(speedE / mspsd * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedF = (byte)Math.Round(speedF / mspsd * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedLow = (byte)Math.Round(speedLow / (double)fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedHigh = (byte)Math.Round(speedHigh / (double)fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedA = (byte)Math.Round(speedA / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedB = (byte)Math.Round(speedB / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedC = (byte)Math.Round(speedC / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedD = (byte)Math.Round(speedD / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedE = (byte)Math.Round(speedE / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedF = (byte)Math.Round(speedF / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
 
             tc.WriteI2C(0x35, new byte[] { hex_SpeedLow });
             tc.WriteI2C(0x36, new byte[] { hex_SpeedHigh });
@@ -428,14 +428,14 @@ namespace MotorTuning
 
             // The fields are assigned directly instead of through the properties. This avoids
             // re-entering this method and keeps the per-profile arrays unchanged here.
-            speedLow = hex_SpeedLow / 255.0 * mspsd;
-            speedHigh = hex_SpeedHigh / 255.0 * mspsd;
-            speedA = hex_SpeedA / 255.0 * mspsd;
-            speedB = hex_SpeedB / 255.0 * mspsd;
-            speedC = hex_SpeedC / 255.0 * mspsd;
-            speedD = hex_SpeedD / 255.0 * mspsd;
-            speedE = hex_SpeedE / 255.0 * mspsd;
-            speedF = hex_SpeedF / 255.0 * mspsd;
+            speedLow = hex_SpeedLow / 255.0 * fullScaleSpeed;
+            speedHigh = hex_SpeedHigh / 255.0 * fullScaleSpeed;
+            speedA = hex_SpeedA / 255.0 * fullScaleSpeed;
+            speedB = hex_SpeedB / 255.0 * fullScaleSpeed;
+            speedC = hex_SpeedC / 255.0 * fullScaleSpeed;
+            speedD = hex_SpeedD / 255.0 * fullScaleSpeed;
+            speedE = hex_SpeedE / 255.0 * fullScaleSpeed;
+            speedF = hex_SpeedF / 255.0 * fullScaleSpeed;
 
             OnPropertyChanged(nameof(SpeedLow));
             OnPropertyChanged(nameof(SpeedHigh));

@@ -202,7 +202,7 @@ namespace MotorTuning
                 }
             }
         }
-        static public (byte, byte) GetRegistryPageAddr(int reg_linear_addr)
+        static public (byte, byte) GetRegisterPageAddr(int reg_linear_addr)
         {
 
             byte page_addr;
@@ -219,7 +219,7 @@ namespace MotorTuning
         }
         static public bool LinearAddrWriteDoubleValue(byte slave_addr, int reg_linear_addr, double value)
         {
-            (byte page_addr, byte reg_addr) = GetRegistryPageAddr(reg_linear_addr);
+            (byte page_addr, byte reg_addr) = GetRegisterPageAddr(reg_linear_addr);
             return PageWriteDoubleValue(slave_addr, page_addr, reg_addr, value);
 
         }
@@ -228,9 +228,9 @@ namespace MotorTuning
            
             // Q31 fixed point: 0.5 becomes 2^30. Values at or above 1.0 clamp to 2^31 - 1;
             // negatives wrap into two's complement through the long cast.
-            UInt32 si_val = unchecked((UInt32)(long)(Math.Min(Math.Round((Math.Pow(2.0, 31)) * value), Math.Pow(2, 31) - 1) % Math.Pow(2, 32)));
+            UInt32 q31_val = unchecked((UInt32)(long)(Math.Min(Math.Round((Math.Pow(2.0, 31)) * value), Math.Pow(2, 31) - 1) % Math.Pow(2, 32)));
 
-            byte[] buffer = BitConverter.GetBytes(si_val);
+            byte[] buffer = BitConverter.GetBytes(q31_val);
 
             if (BitConverter.IsLittleEndian)
             {
@@ -269,16 +269,16 @@ namespace MotorTuning
 
                 // write reg_addr only change the bits
                 byte[] byteForBitArray = { buffer[1] };
-                BitArray toggle_bits = new BitArray(byteForBitArray);
+                BitArray reg_bits = new BitArray(byteForBitArray);
                 BitArray bits_value = new BitArray(new byte[] { value });
                 // start_bit + bit_len must stay within 8, or the BitArray index throws; only the
                 // low bit_len bits of value are used.
                 for (int i = 0; i < bit_len; i++)
                 {
-                    toggle_bits[start_bit + i] = bits_value[i];
+                    reg_bits[start_bit + i] = bits_value[i];
                 }
 
-                toggle_bits.CopyTo(byteForBitArray, 0);
+                reg_bits.CopyTo(byteForBitArray, 0);
 
                 result = Write(slave_addr, reg_addr, byteForBitArray);
 

@@ -198,10 +198,10 @@ namespace MotorTuning
 		{
 			ManualI2CViewModel model = App.ManualI2CViewModel;
 			model.BulkI2cResult = "";
-			string[] seperatingStrings = { "\r\n", "\r", "\n" };
+			string[] separatingStrings = { "\r\n", "\r", "\n" };
 			// Splits on any line-ending style, and blank lines are kept as entries that the worker
 			// skips.
-			string[] commands = model.BulkI2cCommands.Split(seperatingStrings, StringSplitOptions.None);
+			string[] commands = model.BulkI2cCommands.Split(separatingStrings, StringSplitOptions.None);
 			// Each Run starts a new thread without waiting, and the result text is cleared right
 			// away. Run is disabled while that thread is alive, so two scripts never interleave.
 			runThread = new Thread(new ParameterizedThreadStart(BulkRunThread));

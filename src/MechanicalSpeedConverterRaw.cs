@@ -32,7 +32,7 @@ namespace MotorTuning
         public object ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
         {
             var x = value;
-            var checkBoxValue = System.Convert.ToDouble(value);
+            var shownValue = System.Convert.ToDouble(value);
             var profile = App.TuningContext.DBAll.SpeedProfile;
             var basicSettings = App.TuningContext.DBAll.BasicSettings;
             var context = App.SpeedProfileViewModel;
@@ -40,13 +40,13 @@ namespace MotorTuning
             if ((basicSettings.SpeedViewType == SpeedViewType.Mechanical) && (basicSettings.PolePairs > 0))
             {
                 // Inverse of Convert: a shown 1500 with 4 pole pairs becomes 1500 * 4 / 60 = 100.
-                x = checkBoxValue * basicSettings.PolePairs / 60.0;
+                x = shownValue * basicSettings.PolePairs / 60.0;
 
 
             }
             else
             {
-                x = checkBoxValue;
+                x = shownValue;
             }
             
 

@@ -460,10 +460,9 @@ namespace MotorTuning
                     }
                 }
 
-                // Despite the name, this holds an address: the CRC byte goes to the first register
-                // after the user space.
-                int userCRCRegisterDataLength = (int)(tuningContext.UserSpaceStartAddr + tuningContext.UserSpaceLength);
-                tuningContext.WriteI2C((byte)userCRCRegisterDataLength, new byte[] { CRC }); //After the User_Space
+                // The CRC byte goes to the first register after the user space.
+                int userCRCRegisterAddr = (int)(tuningContext.UserSpaceStartAddr + tuningContext.UserSpaceLength);
+                tuningContext.WriteI2C((byte)userCRCRegisterAddr, new byte[] { CRC }); //After the User_Space
 
                 //2. 获取用户设定的参数
                 tuningContext.WriteI2C(0x81, new byte[] { 0 });    // VTG_TRIM_SPACE Setting [VT_G_TRIM_USER] = 0

@@ -94,7 +94,7 @@ namespace MotorTuning
         /// </summary>
         bool VerifyDownloadedFile(string path, string sha256)
         {
-            bool emailSent = false;
+            bool verified = false;
             using (var sha = System.Security.Cryptography.SHA256.Create())
             {
                 using (var fileStream = File.OpenRead(path))
@@ -110,7 +110,7 @@ namespace MotorTuning
                         string hashString = BitConverter.ToString(hashBytes).Replace("-", string.Empty);
                         if (hashString.Equals(sha256, StringComparison.OrdinalIgnoreCase) == true)
                         {
-                            emailSent = true;
+                            verified = true;
                         }
                     }
                     catch (IOException e)
@@ -125,7 +125,7 @@ namespace MotorTuning
             }
 
 
-            return emailSent;
+            return verified;
         }
 
         /// <summary>

@@ -14,11 +14,11 @@ public class ChipTests
     }
 
     [Fact]
-    public void RegistryPagesHold63RegistersFromPage4Offset4()
+    public void RegisterPagesHold63RegistersFromPage4Offset4()
     {
-        Assert.Equal(((byte)4, (byte)4), I2cbus.GetRegistryPageAddr(0));
-        Assert.Equal(((byte)4, (byte)252), I2cbus.GetRegistryPageAddr(62));
-        Assert.Equal(((byte)5, (byte)4), I2cbus.GetRegistryPageAddr(63));
-        Assert.Equal(((byte)5, (byte)8), I2cbus.GetRegistryPageAddr(64));
+        Assert.Equal(((byte)4, (byte)4), I2cbus.GetRegisterPageAddr(0));
+        Assert.Equal(((byte)4, (byte)252), I2cbus.GetRegisterPageAddr(62));
+        Assert.Equal(((byte)5, (byte)4), I2cbus.GetRegisterPageAddr(63));
+        Assert.Equal(((byte)5, (byte)8), I2cbus.GetRegisterPageAddr(64));
     }
 }
