@@ -165,7 +165,7 @@ namespace MotorTuning
             }
         }
         public Dictionary<int, string> AlignFrequencyWithCaptions { get { return new Dictionary<int, string>() { { 0, "0" }, { 1, "0.125Hz" }, { 2, "0.25Hz" }, { 3, "0.375Hz" }, { 4, "0.5Hz" }, { 5, "0.625Hz" }, { 6, "0.75Hz" }, { 7, "0.875Hz" }, { 8, "1.0Hz" }, { 9, "1.125Hz" }, { 10, "1.25Hz" }, { 11, "1.375Hz" }, { 12, "1.5Hz" }, { 13, "1.625Hz" }, { 14, "1.75Hz" }, { 15, "1.875Hz" }, { 16, "2.0Hz" }, { 18, "2.25Hz" }, { 20, "2.5Hz" }, { 22, "2.75Hz" }, { 24, "3.0Hz" }, { 26, "3.25Hz" }, { 28, "3.5Hz" }, { 30, "3.75Hz" }, { 32, "4.0Hz" }, { 36, "4.5Hz" }, { 40, "5.0Hz" }, { 44, "5.5Hz" }, { 48, "6.0Hz" }, { 52, "6.5Hz" }, { 56, "7.0Hz" }, { 60, "7.5Hz" } }; } }
-        public Dictionary<int, string> DeadTimeWithCaptions { get { var DBAll = App.TuningContext.DBAll; return new Dictionary<int, string>() { { 40, "40ns" }, { 80, "80ns" }, { 120, "120ns" }, { 160, "160ns" }, { 200, "200ns" }, { 240, "240ns" }, { 280, "280ns" }, { 320, "320ns" }, { 360, "360ns" }, { 400, "400ns" }, { 440, "440ns" }, { 480, "480ns" }, { 520, "520ns" }, { 560, "560ns" }, { 600, "600ns" }, { 640, "640ns" } }; } }
+        public Dictionary<int, string> DeadTimeWithCaptions { get { return new Dictionary<int, string>() { { 40, "40ns" }, { 80, "80ns" }, { 120, "120ns" }, { 160, "160ns" }, { 200, "200ns" }, { 240, "240ns" }, { 280, "280ns" }, { 320, "320ns" }, { 360, "360ns" }, { 400, "400ns" }, { 440, "440ns" }, { 480, "480ns" }, { 520, "520ns" }, { 560, "560ns" }, { 600, "600ns" }, { 640, "640ns" } }; } }
         public Dictionary<bool, string> DirectionControlModeCaptions { get { return new Dictionary<bool, string>() { { false, (string)App.Current.Resources["langDIR pin"] }, { true,(string)App.Current.Resources["langI²C Control"] } }; } }
         public Dictionary<DirectSelect, string> DirectSelectWithCaptions { get { return new Dictionary<DirectSelect, string>() { { DirectSelect.ForwardSpin, (string)App.Current.Resources["langForward Spin"] }, { DirectSelect.ReverseSpin, (string)App.Current.Resources["langReverse Spin"] } }; } }
         public Dictionary<OpenLoopCurrentLimit, string> OpenLoopCurrentLimitWithCaptions { get
@@ -226,12 +226,11 @@ namespace MotorTuning
         public Dictionary<HallType, string> HallTypeWithCaptions { get { return new Dictionary<HallType, string>() { { HallType.HallElement, "Internal Hall" }, { HallType.HallSensor, "Hall Sensor" } }; } }
         public Dictionary<int, string> HallPositionWithCaptions { get { return new Dictionary<int, string>() { { 0, "0°" }, { 180, "180°" } }; } }
         public Dictionary<SpeedInputMode, string> SpeedInputModeWithCaptions { get { return new Dictionary<SpeedInputMode, string>() { { SpeedInputMode.I2cSpeedControl, (string)App.Current.Resources["langI²C Speed Control"] }, { SpeedInputMode.PwmCtrlMode, (string)App.Current.Resources["langPWM Ctrl Mode"] }, { SpeedInputMode.AnalogMode, (string)App.Current.Resources["langAnalogMode"] } }; } }
-        public Dictionary<Accelerate, string> AccelerateWithCaptions { get { var _TuningContext = App.TuningContext; return new Dictionary<Accelerate, string>() { { Accelerate.Acc8VCC, "8 VCC/s" }, { Accelerate.Acc4VCC, "4 VCC/s" }, { Accelerate.Acc2VCC, "2 VCC/s" }, { Accelerate.Acc1VCC, "1 VCC/s" }, { Accelerate.Acc05VCC, "0.5 VCC/s" }, { Accelerate.Acc025VCC, "0.25 VCC/s" }, { Accelerate.Acc0125VCC, "0.125 VCC/s" }, { Accelerate.Acc00625VCC, "0.0625 VCC/s" } }; } }
+        public Dictionary<Accelerate, string> AccelerateWithCaptions { get { return new Dictionary<Accelerate, string>() { { Accelerate.Acc8VCC, "8 VCC/s" }, { Accelerate.Acc4VCC, "4 VCC/s" }, { Accelerate.Acc2VCC, "2 VCC/s" }, { Accelerate.Acc1VCC, "1 VCC/s" }, { Accelerate.Acc05VCC, "0.5 VCC/s" }, { Accelerate.Acc025VCC, "0.25 VCC/s" }, { Accelerate.Acc0125VCC, "0.125 VCC/s" }, { Accelerate.Acc00625VCC, "0.0625 VCC/s" } }; } }
         public Dictionary<LockDetectionCurrent, string> LockDetectionCurrentWithCaptions
         {
             get
             {
-                var _TuningContext = App.TuningContext;
                 return new Dictionary<LockDetectionCurrent, string>
                 {
                     { LockDetectionCurrent.LOCK_CURR_0_2A, "0.2A" },

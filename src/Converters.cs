@@ -19,11 +19,9 @@ namespace MotorTuning
         {
             // With no profile loaded, and for any non-double value, the display shows 0.
             if (vm_speed == null) return 0;
-            if (value is double)
+            if (value is double db_duty)
             {
-                double db_duty = (double)value;
-                double _ui = vm_speed.ToUIDuty(db_duty);
-                return _ui;
+                return vm_speed.ToUIDuty(db_duty);
             }
             return 0;
 
@@ -37,8 +35,7 @@ namespace MotorTuning
             if (!double.TryParse(value as string, out double ui_duty)) return DependencyProperty.UnsetValue;
             if(vm_speed == null) return 0;
 
-            double db_duty = vm_speed.ToDBDuty(ui_duty);
-            return db_duty;
+            return vm_speed.ToDBDuty(ui_duty);
         }
     }
 

@@ -32,17 +32,16 @@ public class DBAll : ObservableRecipient
         options.WriteIndented = true;
         var jsonNode = JsonSerializer.SerializeToNode(this, options);
         var jsonObject = jsonNode.AsObject();
-        var tempContext = App.TuningContext;
         // The buffer holds the user register block plus one trailing byte for the CRC-8, e.g. a
         // length of 16 gives 17 bytes and 34 hex characters.
-        byte[] arr = new byte[tempContext.UserSpaceLength + 1]; // one for checksum
-        for (int i = tempContext.UserSpaceStartAddr; i < tempContext.UserSpaceStartAddr + tempContext.UserSpaceLength; i++)
+        byte[] arr = new byte[context.UserSpaceLength + 1]; // one for checksum
+        for (int i = context.UserSpaceStartAddr; i < context.UserSpaceStartAddr + context.UserSpaceLength; i++)
         {
-            arr[i - tempContext.UserSpaceStartAddr] = tempContext.Register[i];
+            arr[i - context.UserSpaceStartAddr] = context.Register[i];
         }
         // The checksum covers only the first UserSpaceLength bytes, so the CRC byte itself is
         // excluded from its own calculation.
-        arr[tempContext.UserSpaceLength] = CRC8CCITT.Calculate(arr, tempContext.UserSpaceLength);
+        arr[context.UserSpaceLength] = CRC8CCITT.Calculate(arr, context.UserSpaceLength);
 
         //User Space Register
         var commonNode = new JsonObject
@@ -74,7 +73,6 @@ public class DBAll : ObservableRecipient
             IsLoadingDb = false;
             return false;
         }
-        var context = App.TuningContext;
         context.ClearFault();
         context.ClearUserSpaceRegisters();
         context.LookAheadEnable();
@@ -89,6 +87,7 @@ public class DBAll : ObservableRecipient
         // values.
         ResetDB();
 
+        // ResetDB clears the flag partway, so it is raised again before the sections load.
         IsLoadingDb = true;
         if (jsonNode != null)
         {
@@ -115,7 +114,6 @@ public class DBAll : ObservableRecipient
                 Common.LoadJson(commonNode.AsObject());
             }
         }
-        // ResetDB clears the flag partway, so it is raised again before the sections load.
         IsLoadingDb = false;
         context.CommitBatchWrite();
         IsLoadingDb = false;
@@ -125,7 +123,6 @@ public class DBAll : ObservableRecipient
     public bool LoadBasicSettings()
     {
         IsLoadingDb = true;
-        var context = App.TuningContext;
         context.LookAheadEnable();
         context.SetSTFSTSTBL(true);
         context.SetLT_MODE();

@@ -547,7 +547,6 @@ namespace MotorTuning
             set
             {
                 var context = App.TuningContext;
-                var dbSpeed = context.DBAll.SpeedProfile;
                 var dbBasic = context.DBAll.BasicSettings;
                 int regVal = 0;
 
@@ -633,7 +632,6 @@ namespace MotorTuning
             get { return alignCurrent; }
             set
             {
-                var context = App.TuningContext;
                 SetProperty(ref alignCurrent, value, nameof(AlignCurrent));
             }
         }
@@ -971,7 +969,7 @@ namespace MotorTuning
                 if (value > 20.8026) value = 20.8026;
                 byte val = (byte)Math.Round((value / 0.1638), MidpointRounding.AwayFromZero);
                 value = (val * 0.1638);
-                context.WriteI2CBit(41, 0, 7, (byte)val);
+                context.WriteI2CBit(41, 0, 7, val);
                 SetProperty(ref lockReleaseTime, value, nameof(LockReleaseTime));
             }
         }
@@ -1499,7 +1497,6 @@ namespace MotorTuning
             get { return App.TuningContext.ReadRegisterBit(65, 0, 3); }
             set
             {
-                var context = App.TuningContext;
                 if (value > 7) value = 7;
                 App.TuningContext.WriteI2CBit(65, 0, 3, (byte)value);
                 OnPropertyChanged(nameof(PumpNoLoadCurrentThresholdFactor));
@@ -1510,7 +1507,6 @@ namespace MotorTuning
             get { return App.TuningContext.ReadRegisterBit(65, 3, 3); }
             set
             {
-                var context = App.TuningContext;
                 if (value > 7) value = 7;
                 App.TuningContext.WriteI2CBit(65, 3, 3, (byte)value);
                 OnPropertyChanged(nameof(PumpNoLoadSpeedThresholdFactor));
@@ -1553,8 +1549,6 @@ namespace MotorTuning
             get => disableChipProtection;
             set
             {
-                var context = App.TuningContext;
-
                 SetProperty(ref disableChipProtection, value, nameof(DisableChipProtection));
             }
         }
@@ -1734,13 +1728,13 @@ namespace MotorTuning
 
                 var context = App.TuningContext;
                 {
-                    context.WriteI2CBit(35, 4, 4, (byte)(currentLimitCode));
+                    context.WriteI2CBit(35, 4, 4, (byte)currentLimitCode);
                 }
                 {
                     // Setting a limit also resets the current-sense gain field and register 33 bit
                     // 2 to 0.
                     CS_GAIN = 0;
-                    context.WriteI2CBit(33, 2, 1, (byte)(0));
+                    context.WriteI2CBit(33, 2, 1, 0);
                 }
 
                 SetProperty(ref currentLimit, currentLimitTrim10mohmlist[currentLimitCode], nameof(CurrentLimit));
@@ -1789,7 +1783,6 @@ namespace MotorTuning
 
         public bool LoadJson(JsonObject obj)
         {
-            var context = App.TuningContext;
             // A null object returns false and changes nothing.
             if (obj == null)
                 return false;
@@ -1896,7 +1889,6 @@ namespace MotorTuning
             // Same assignment order as LoadJson. MaxSpeed 192 comes first, so BrakeSpeedThreshold
             // 24 is quantised against it: 24 × 8 / 192 = 1, so it stays 24. LockReleaseTime 4.92
             // ends up stored as 4.914.
-            var context = App.TuningContext;
             {
                 ControlMode = ControlMode.AdjustableSoftSwitch;
                 SoftSwitchOn = 2;

@@ -87,7 +87,6 @@ namespace MotorTuning
                 int defaultPI_KI_INTEGER = 0;
 
                 TuningContext tc = App.TuningContext;
-                DBSpeedProfile profile = tc.DBAll.SpeedProfile;
 
                 int modeValue = 0;
                 switch (value)
@@ -405,8 +404,8 @@ namespace MotorTuning
 
             // If MaxSpeed is 0, the division gives NaN or infinity. Negative speeds are not
             // clamped.
-            byte hex_SpeedLow = (byte)Math.Round(speedLow / (double)fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
-            byte hex_SpeedHigh = (byte)Math.Round(speedHigh / (double)fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedLow = (byte)Math.Round(speedLow / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
+            byte hex_SpeedHigh = (byte)Math.Round(speedHigh / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
             byte hex_SpeedA = (byte)Math.Round(speedA / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
             byte hex_SpeedB = (byte)Math.Round(speedB / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
             byte hex_SpeedC = (byte)Math.Round(speedC / fullScaleSpeed * 255, MidpointRounding.AwayFromZero);
@@ -453,8 +452,6 @@ namespace MotorTuning
             get => speedLow;
             set
             {
-                TuningContext tc = App.TuningContext;
-
                 // The value is stored into the per-profile array only after UpdateSpeedRegisters
                 // has clamped and quantized it.
                 speedLow = value;
@@ -470,8 +467,6 @@ namespace MotorTuning
             get => speedHigh;
             set
             {
-                TuningContext tc = App.TuningContext;
-
                 speedHigh = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedHigh));
@@ -485,8 +480,6 @@ namespace MotorTuning
             get => speedA;
             set
             {
-                TuningContext tc = App.TuningContext;
-
                 speedA = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedA));
@@ -500,7 +493,6 @@ namespace MotorTuning
             get => speedB;
             set
             {
-                TuningContext tc = App.TuningContext;
                 speedB = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedB));
@@ -522,8 +514,6 @@ namespace MotorTuning
             get => speedC;
             set
             {
-                TuningContext tc = App.TuningContext;
-
                 speedC = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedC));
@@ -543,8 +533,6 @@ namespace MotorTuning
             get => speedD;
             set
             {
-                TuningContext tc = App.TuningContext;
-
                 speedD = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedD));
@@ -566,8 +554,6 @@ namespace MotorTuning
             get => speedE;
             set
             {
-                TuningContext tc = App.TuningContext;
-
                 speedE = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedE));
@@ -587,7 +573,6 @@ namespace MotorTuning
             get => speedF;
             set
             {
-                TuningContext tc = App.TuningContext;
                 speedF = value;
                 UpdateSpeedRegisters();
                 OnPropertyChanged(nameof(SpeedF));
@@ -945,7 +930,6 @@ namespace MotorTuning
                 TuningContext tc = App.TuningContext;
 
                 DBSpeedProfile speedProfile = App.TuningContext.DBAll.SpeedProfile;
-                SpeedProfileViewModel vm = App.SpeedProfileViewModel;
                 if (value) // Enabled
                 {
                     // Both branches are clamped against DutyHigh by the DutyOff2 setter. Setting 0
@@ -972,7 +956,6 @@ namespace MotorTuning
                 TuningContext tc = App.TuningContext;
 
                 DBSpeedProfile speedProfile = App.TuningContext.DBAll.SpeedProfile;
-                SpeedProfileViewModel vm = App.SpeedProfileViewModel;
                 if (value) // Enabled
                 {
                     // Enabled sets Off1 to DutyLow, which means a zero gap. Disabled requests 5 %,
@@ -1210,8 +1193,6 @@ namespace MotorTuning
 
         public bool LoadJson(JsonObject obj)
         {
-            TuningContext tc = App.TuningContext;
-
             if (obj == null) return false;
 
             try
@@ -1280,8 +1261,6 @@ namespace MotorTuning
 
         public void ResetDB()
         {
-            TuningContext tc = App.TuningContext;
-
             // The profile is switched to NoSpeedLoop first, so the zeros below are stored in that
             // profile's slots. The other profiles keep their stored values and their touched
             // flags.

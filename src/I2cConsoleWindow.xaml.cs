@@ -72,12 +72,9 @@ namespace MotorTuning
                 match = Regex.Match(text, @"^\s*([wW])\s+([0-9a-fA-F]{1,2})\s+([0-9a-fA-F]{1,2})((?:\s+[0-9a-fA-F]{1,2})+)\s*(\#.*){0,1}$");
                 if (match.Success) { 
 
-                    var action = match.Groups[1].Value;
                     var dev_addr = Byte.Parse(match.Groups[2].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
                     var i2c_reg = Byte.Parse(match.Groups[3].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
                     var data = match.Groups[4].Value.Trim();
-                   
-                    var other = match.Groups[5].Value;
 
 
 
@@ -105,25 +102,23 @@ namespace MotorTuning
                     if (match.Success)
                     {
 
-                        var action = match.Groups[1].Value;
                         var dev_addr = Byte.Parse(match.Groups[2].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
                         var i2c_reg = Byte.Parse(match.Groups[3].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
                         var bytes_to_read = UInt16.Parse(match.Groups[4].Value.Trim(), System.Globalization.NumberStyles.HexNumber);                      
-                        var other = match.Groups[5].Value;
 
                         var (result, buffer) = context.ReadI2CWithDeviceAddress(dev_addr, i2c_reg, bytes_to_read);
                         if (result)
                         { // only if the result is true,  append the log to recentI2cLog 
                             var resultString = "";
-                            for (int i = 0; i < (int)buffer.Length; i++)
+                            for (int i = 0; i < buffer.Length; i++)
                             {
                                 resultString += $"{buffer[i]:x2} ";
                             }
-                            context.AddI2cCmd(Environment.NewLine + $"# result = " + resultString);
+                            context.AddI2cCmd(Environment.NewLine + "# result = " + resultString);
                         }
                         else
                         {
-                            context.AddI2cCmd(Environment.NewLine + $"# error = I2C Read Failure");
+                            context.AddI2cCmd(Environment.NewLine + "# error = I2C Read Failure");
                         }
                     }
                     else

@@ -28,13 +28,10 @@ namespace MotorTuning
                 byte[] buffer = new byte[bytes_to_read];
                 bool result = true;
 
-                var context = App.TuningContext;
-
                 // A negative handle means the adapter could not be opened; the caller gets a
                 // zero-filled buffer with false.
                 if (((Environment.Is64BitProcess) ? CH341Adapter.CH341OpenDevice(0) : CH341Adapter32.CH341OpenDevice(0)) < 0)
                 {
-                    result = false;
                     return (false, buffer);
                 }
 
@@ -71,11 +68,8 @@ namespace MotorTuning
                 byte[] buffer = new byte[bytes_to_read];
                 bool result = true;
 
-                var context = App.TuningContext;
-
                 if (((Environment.Is64BitProcess) ? CH341Adapter.CH341OpenDevice(0) : CH341Adapter32.CH341OpenDevice(0)) < 0)
                 {
-                    result = false;
                     return (false, buffer);
                 }
 
@@ -109,11 +103,8 @@ namespace MotorTuning
             {
                 bool result = false;
 
-                var context = App.TuningContext;
-
                 if (((Environment.Is64BitProcess) ? CH341Adapter.CH341OpenDevice(0) : CH341Adapter32.CH341OpenDevice(0)) < 0)
                 {
-                    result = false;
                     return false;
                 }
 

@@ -211,12 +211,12 @@ namespace MotorTuning
 					string? width = key.GetValue("Width") as string;
 					if (!String.IsNullOrWhiteSpace(width))
 					{
-						this.Width = double.Parse(width.ToString());
+						this.Width = double.Parse(width);
 					}
 					string? height = key.GetValue("Height") as string;
 					if (!String.IsNullOrWhiteSpace(height))
 					{
-						this.Height = double.Parse(height.ToString());
+						this.Height = double.Parse(height);
 					}
 					key.Close();
 				}

@@ -105,7 +105,7 @@ namespace MotorTuning
 			}
 			else
 			{
-				this.WriteDBToFile(context.CurrentFile); ;
+				this.WriteDBToFile(context.CurrentFile);
 			}
 		}
 

@@ -101,7 +101,6 @@ namespace MotorTuning
 					byte device = byte.Parse(match.Groups[2].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
 					byte offset = byte.Parse(match.Groups[3].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
 					String bytesCSV = match.Groups[4].Value.Trim();
-					String comments = match.Groups[5].Value;
 					String[] bytesStr = bytesCSV.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					int blength = bytesStr.Length;
 					byte[] bytes = new byte[blength];
@@ -122,14 +121,10 @@ namespace MotorTuning
 				}
 				else if ((match = Regex.Match(cmd, @"^\s*([rR])\s+([0-9a-fA-F]{1,2})\s+([0-9a-fA-F]{1,2})\s+([0-9a-fA-F]+)\s*(\#.*){0,1}$")).Success)
 				{
-					string act = match.Groups[1].Value;
 					byte device = byte.Parse(match.Groups[2].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
 					byte offset = byte.Parse(match.Groups[3].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
 					uint rlength = uint.Parse(match.Groups[4].Value.Trim(), System.Globalization.NumberStyles.HexNumber);
-					String comments = match.Groups[5].Value;
-					var tpl = context.ReadI2CWithDeviceAddress(device, offset, rlength);
-					bool lres = tpl.Item1;
-					byte[] bytes = tpl.Item2;
+					var (lres, bytes) = context.ReadI2CWithDeviceAddress(device, offset, rlength);
 					if (lres == true)
 					{
 						String sbytes = "";
@@ -148,9 +143,8 @@ namespace MotorTuning
 				}
 				else if ((match = Regex.Match(cmd, @"^\s*(>)\s+([0-9a-fA-F]{1,2})$")).Success)
 				{
-					string act = match.Groups[1].Value;
-					byte device = (byte)current_address;
-					byte offset = (byte)current_length;
+					byte device = current_address;
+					byte offset = current_length;
 					String bytesCSV = match.Groups[2].Value.Trim();
 					String[] bytesStr = bytesCSV.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					int blength = bytesStr.Length;
@@ -169,7 +163,6 @@ namespace MotorTuning
 				}
 				else if ((match = Regex.Match(cmd, @"^\s*([dD])\s+(\d+)\s*(\#.*){0,1}$")).Success)
 				{
-					string act = match.Groups[1].Value;
 					int delay = int.Parse(match.Groups[2].Value.Trim());
 					Thread.Sleep(delay);
 				}

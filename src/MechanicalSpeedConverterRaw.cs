@@ -11,8 +11,6 @@ namespace MotorTuning
     {
         public object Convert(object? value, Type targetType, object parameter, CultureInfo culture)
         {
-            var context = App.SpeedProfileViewModel;
-            var dbprofile = App.TuningContext.DBAll.SpeedProfile;
             var basicSettings = App.TuningContext.DBAll.BasicSettings;
             double rawValue = System.Convert.ToDouble(value);
          
@@ -31,27 +29,18 @@ namespace MotorTuning
 
         public object ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
         {
-            var x = value;
             var shownValue = System.Convert.ToDouble(value);
-            var profile = App.TuningContext.DBAll.SpeedProfile;
             var basicSettings = App.TuningContext.DBAll.BasicSettings;
-            var context = App.SpeedProfileViewModel;
 
             if ((basicSettings.SpeedViewType == SpeedViewType.Mechanical) && (basicSettings.PolePairs > 0))
             {
                 // Inverse of Convert: a shown 1500 with 4 pole pairs becomes 1500 * 4 / 60 = 100.
-                x = shownValue * basicSettings.PolePairs / 60.0;
-
-
+                return shownValue * basicSettings.PolePairs / 60.0;
             }
             else
             {
-                x = shownValue;
+                return shownValue;
             }
-            
-
-
-            return x!;
         }
     }
 }

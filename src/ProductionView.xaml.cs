@@ -210,9 +210,9 @@ namespace MotorTuning
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is FgDividerItem)
+            if (value is FgDividerItem item)
             {
-                switch ((FgDividerItem)value)
+                switch (item)
                 {
                     case FgDividerItem.DIV5_1X:
                         return "1/5";

@@ -87,8 +87,7 @@ namespace MotorTuning
             {
                 TuningContext context = App.TuningContext;
                 byte[] buffer = context.Register[context.UserSpaceStartAddr..(context.UserSpaceStartAddr + context.UserSpaceLength)];
-                byte checksum = CRC8CCITT.Calculate(buffer);
-                return checksum;
+                return CRC8CCITT.Calculate(buffer);
             }
         }
         

@@ -107,7 +107,6 @@ public partial class SpeedProfileView : UserControl
 
     void InitPlot()
     {
-        var db = App.TuningContext.DBAll.SpeedProfile;
         var model = App.SpeedProfileViewModel;
         plot1.Plot.Clear();
 
@@ -211,13 +210,13 @@ public partial class SpeedProfileView : UserControl
     {
         // Double click turns the clicked X position (input duty, or volts in analog mode) into the
         // speed command. The Y coordinate is ignored.
-        var (mouseX, mouseY) = plot1.GetMouseCoordinates();
+        var (mouseX, _) = plot1.GetMouseCoordinates();
         App.TuningContext.DBAll.BasicSettings.I2cSpeedCommand = mouseX;
     }
 
     private void Plot1_MouseMove(object sender, MouseEventArgs e)
     {
-        var (mouseX, mouseY) = plot1.GetMouseCoordinates();
+        var (mouseX, _) = plot1.GetMouseCoordinates();
         var model = App.SpeedProfileViewModel;
         // Uses the absolute value so the readout stays non-negative. ToUISpeed then converts it
         // into the units shown on the vertical axis.

@@ -115,7 +115,6 @@ namespace MotorTuning
         /// </summary>
         private void SpeedProfile_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            TuningContext ctx = App.TuningContext;
             if (e.PropertyName == "MaxSpeed")
             {
                 OnPropertyChanged("MaxSpeedValueSlider");  OnPropertyChanged("DutySpeed");
@@ -699,10 +698,10 @@ namespace MotorTuning
         {
             // A point counts as enabled only when its duty is nonzero. Disabling writes 0 to both
             // its duty and its speed.
-            get { return App.TuningContext.DBAll.SpeedProfile.DutyA == 0.0 ? false : true; }
+            get { return App.TuningContext.DBAll.SpeedProfile.DutyA != 0.0; }
             set
             {
-                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile; var spvm = App.SpeedProfileViewModel;
+                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
                 double left_duty = 0, right_duty = 0, left_speed = 0, right_speed = 0;
 
                 // Enabling a point puts it at the midpoint of its nearest enabled neighbours. Its
@@ -739,10 +738,10 @@ namespace MotorTuning
 
         public bool SpeedBEnabled
         {
-            get { return App.TuningContext.DBAll.SpeedProfile.DutyB == 0.0 ? false : true; }
+            get { return App.TuningContext.DBAll.SpeedProfile.DutyB != 0.0; }
             set
             {
-                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile; var spvm = App.SpeedProfileViewModel;
+                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
                 double left_duty = 0, right_duty = 0, left_speed = 0, right_speed = 0;
 
                 // Left is the nearest enabled point below B, or Low. Right is the nearest enabled
@@ -775,10 +774,10 @@ namespace MotorTuning
 
         public bool SpeedCEnabled
         {
-            get { return App.TuningContext.DBAll.SpeedProfile.DutyC == 0.0 ? false : true; }
+            get { return App.TuningContext.DBAll.SpeedProfile.DutyC != 0.0; }
             set
             {
-                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile; var spvm = App.SpeedProfileViewModel;
+                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
                 double left_duty = 0, right_duty = 0, left_speed = 0, right_speed = 0;
 
                 // This searches outward from C in both directions for enabled neighbours, so the
@@ -811,10 +810,10 @@ namespace MotorTuning
 
         public bool SpeedDEnabled
         {
-            get { return App.TuningContext.DBAll.SpeedProfile.DutyD == 0.0 ? false : true; }
+            get { return App.TuningContext.DBAll.SpeedProfile.DutyD != 0.0; }
             set
             {
-                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile; var spvm = App.SpeedProfileViewModel;
+                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
                 double left_duty = 0, right_duty = 0, left_speed = 0, right_speed = 0;
 
                 if (value == true)
@@ -845,10 +844,10 @@ namespace MotorTuning
 
         public bool SpeedEEnabled
         {
-            get { return App.TuningContext.DBAll.SpeedProfile.DutyE == 0.0 ? false : true; }
+            get { return App.TuningContext.DBAll.SpeedProfile.DutyE != 0.0; }
             set
             {
-                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile; var spvm = App.SpeedProfileViewModel;
+                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
                 double left_duty = 0, right_duty = 0, left_speed = 0, right_speed = 0;
 
                 if (value == true)
@@ -879,10 +878,10 @@ namespace MotorTuning
 
         public bool SpeedFEnabled
         {
-            get { return App.TuningContext.DBAll.SpeedProfile.DutyF == 0.0 ? false : true; }
+            get { return App.TuningContext.DBAll.SpeedProfile.DutyF != 0.0; }
             set
             {
-                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile; var spvm = App.SpeedProfileViewModel;
+                DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
                 double left_duty = 0, right_duty = 0, left_speed = 0, right_speed = 0;
 
                 if (value == true)
@@ -1117,7 +1116,6 @@ namespace MotorTuning
             double UiSpeed = speed;
             double coeff = 1.0;
             DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
-            var spvm = App.SpeedProfileViewModel;
             DBBasicSettings bs = App.TuningContext.DBAll.BasicSettings;
             // Passing false leaves out CorrectionCoefficientGain, and MaxSpeedValueSlider uses
             // that for the slider limit.
@@ -1165,7 +1163,6 @@ namespace MotorTuning
         {
             double dbSpeed = speed;
             DBSpeedProfile sp = App.TuningContext.DBAll.SpeedProfile;
-            var spvm = App.SpeedProfileViewModel;
             DBBasicSettings bs = App.TuningContext.DBAll.BasicSettings;
 
 
@@ -1210,7 +1207,6 @@ namespace MotorTuning
         public double ToUIDuty(double duty)
         {
             double UiDuty = duty;
-            var spvm = App.SpeedProfileViewModel;
             if (App.TuningContext.DBAll.BasicSettings.SpeedInputMode == SpeedInputMode.AnalogMode) UiDuty = (duty / 100.0 * 4.5) + 0.15; // to UI Voltage Mode
             else UiDuty = duty; // to UI Duty
             return UiDuty;

@@ -92,7 +92,6 @@ namespace MotorTuning
         }
         private void CheckCRC_Click(object sender, RoutedEventArgs e)
         {
-            var tuningContext = App.TuningContext;
             var result = CheckChipCRC();  //true = ERR
             if (result.success)
             {
@@ -125,14 +124,10 @@ namespace MotorTuning
             {
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.Filter = "Cfg Files(*.cfg)|*.cfg|C Source Files(*.c)|*.c";
-                sfd.FileName = $"export"; // 默认文件名
+                sfd.FileName = "export"; // 默认文件名
                 sfd.DefaultExt = "c"; // 默认后缀
                 sfd.AddExtension = true; // 是否自动在文件名中添加后缀
-                if (sfd.ShowDialog() == true)
-                {
-                    string filename = sfd.FileName;
-                }
-                else
+                if (sfd.ShowDialog() != true)
                 {
                     return;
                 }
@@ -154,7 +149,7 @@ namespace MotorTuning
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
             }
 
 
@@ -173,7 +168,6 @@ namespace MotorTuning
         private void ProgramToTrimSpace(object sender, ExecutedRoutedEventArgs e)
         {
             var tuningContext = App.TuningContext;
-            var pumpSettings = tuningContext.DBAll.BasicSettings;
             bool success = false;
 
             tuningContext.EnterEngineerMode(true);  //开启MTP编程必须先进入Engineering Mode
@@ -231,7 +225,7 @@ namespace MotorTuning
                     success = success2;
                     if (success)
                     {
-                        var result1 = (data2[0] & 0x0001) == 0 ? true : false;
+                        var result1 = (data2[0] & 0x0001) == 0;
                         if(result1 == false)
                         {
                             continue;
@@ -267,7 +261,7 @@ namespace MotorTuning
                     success = success2;
                     if (success)
                     {
-                        var result1 = (data2[0] & 0x02) == 0 ? true : false;
+                        var result1 = (data2[0] & 0x02) == 0;
                         if (result1 == false)
                         {
                             continue;
@@ -293,12 +287,11 @@ namespace MotorTuning
             {
                 var (success2, data2) = tuningContext.ReadI2C(0x11, 1);
                 success = success2;
-                var regData = data2;
                 if (success)
                 {
                     // The trim burn checks bit 3 of 0x11, while the user burn checks bit 2.
                     // CheckChipCRC reports them as CRC2 and CRC1.
-                    var result1 = (regData[0] & 0x08) != 0x00 ? true : false;
+                    var result1 = (data2[0] & 0x08) != 0x00;
                     if (result1)
                     {
                         MessageBox.Show($"Verifing EEPROM CRC Failed. (Calculated: 0x{CRC:X2})(Trim)");
@@ -339,7 +332,7 @@ namespace MotorTuning
                     success = success2;
                     if (success)
                     {
-                        var result1 = (data2[0] & 0x02) == 0 ? true : false;
+                        var result1 = (data2[0] & 0x02) == 0;
                         if (result1 == false)
                         {
                             continue;
@@ -366,11 +359,10 @@ namespace MotorTuning
             {
                 var (success2, data2) = tuningContext.ReadI2C(0x11, 1);
                 success = success2;
-                var regData = data2;
                 if (success)
                 {
-                    crc1err = (regData[0] & 0x04) != 0 ? true : false;
-                    crc2err = (regData[0] & 0x08) != 0 ? true : false;
+                    crc1err = (data2[0] & 0x04) != 0;
+                    crc2err = (data2[0] & 0x08) != 0;
                 }
                 else
                 {
@@ -384,10 +376,9 @@ namespace MotorTuning
                 // not clear success.
                 var (success2, data2) = tuningContext.ReadI2C(0x45, 1);
                 success = success2;
-                var regData = data2;
                 if (success)
                 {
-                    UserCRC = string.Format("Chip User CRC: 0x{0:X2}", regData[0]);
+                    UserCRC = string.Format("Chip User CRC: 0x{0:X2}", data2[0]);
                 }
                 else
                 {
@@ -405,7 +396,6 @@ namespace MotorTuning
         private void ProgramToEfuse_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             var tuningContext = App.TuningContext;
-            var svc = App.SystemIntegrationViewModel;
 
             // This value comes from the cached register image, not from the chip, so it is only as
             // current as the last read or flush.
@@ -434,7 +424,7 @@ namespace MotorTuning
 
                 // The range end is exclusive, so Items holds exactly UserSpaceLength bytes. The
                 // CRC covers these cached values, which are the same bytes written below.
-                var Items = tuningContext.Register[(int)tuningContext.UserSpaceStartAddr..(int)(tuningContext.UserSpaceStartAddr + tuningContext.UserSpaceLength)];
+                var Items = tuningContext.Register[tuningContext.UserSpaceStartAddr..(tuningContext.UserSpaceStartAddr + tuningContext.UserSpaceLength)];
 
                 var CRC = CRC8CCITT.Calculate(Items);
                 App.Logger.Info("ProgramToEfuse: " + BitConverter.ToString(Items).Replace("-", " ") + $" (CRC = 0x{CRC:X2})");
@@ -461,7 +451,7 @@ namespace MotorTuning
                 }
 
                 // The CRC byte goes to the first register after the user space.
-                int userCRCRegisterAddr = (int)(tuningContext.UserSpaceStartAddr + tuningContext.UserSpaceLength);
+                int userCRCRegisterAddr = tuningContext.UserSpaceStartAddr + tuningContext.UserSpaceLength;
                 tuningContext.WriteI2C((byte)userCRCRegisterAddr, new byte[] { CRC }); //After the User_Space
 
                 //2. 获取用户设定的参数
@@ -483,7 +473,7 @@ namespace MotorTuning
                         success = success2;
                         if (success)
                         {
-                            var result1 = (data2[0] & 0x01) == 0 ? true : false;
+                            var result1 = (data2[0] & 0x01) == 0;
                             if (result1 == false)
                             {
                                 continue;
@@ -520,7 +510,7 @@ namespace MotorTuning
                         if (success)
                         {
                             // Refresh and verification are finished when bit 1 reads 0.
-                            var result1 = (data2[0] & 0x02) == 0 ? true : false;
+                            var result1 = (data2[0] & 0x02) == 0;
                             if (result1 == false)
                             {
                                 continue;
@@ -546,11 +536,10 @@ namespace MotorTuning
                 {
                     var (success2, data2) = tuningContext.ReadI2C(0x11, 1);
                     success = success2;
-                    var regData = data2;
                     if (success)
                     {
                         // Only bit 2 is checked here. CheckChipCRC reports this bit as CRC1.
-                        var result1 = (regData[0] & 0x04) != 0x00 ? true : false;
+                        var result1 = (data2[0] & 0x04) != 0x00;
                         if (result1)
                         {
                             MessageBox.Show($"Verifing EEPROM CRC Failed. (Calculated: 0x{CRC:X2})");

@@ -220,9 +220,7 @@ namespace MotorTuning
         /// </summary>
         public bool ReadAllChipRegs()
         {
-            bool success;
-            byte[] regs;
-            (success, regs) = ReadI2C(0x00, (byte)(this.max_reg_addr + 1));
+            var (success, regs) = ReadI2C(0x00, (byte)(this.max_reg_addr + 1));
             if (success)
             {
                 for (int i = 0; i <= this.max_reg_addr; i++)
@@ -239,8 +237,7 @@ namespace MotorTuning
         /// <returns></returns>
         public string[] GetAvailableSerialPortNames()
         {
-            string[] availablePorts = SerialPort.GetPortNames();
-            return availablePorts;
+            return SerialPort.GetPortNames();
         }
 
         /// <summary>
@@ -674,7 +671,7 @@ namespace MotorTuning
                 {
                     Register[reg_addr] = v[0];
                 }else{
-                    MessageBox.Show($"I²C Error");
+                    MessageBox.Show("I²C Error");
                     return false;
                 }
             }
@@ -875,7 +872,7 @@ namespace MotorTuning
                     lock (debuggerPort)
                     {
                         debuggerPort.DiscardInBuffer();
-                        debuggerPort.WriteLine($"p");
+                        debuggerPort.WriteLine("p");
                     }
                 }
             }
@@ -1011,7 +1008,7 @@ namespace MotorTuning
                     {
                         // "t" starts the plot stream. Its data is read elsewhere through
                         // DebuggerSerialRawRead.
-                        debuggerPort?.WriteLine($"t");
+                        debuggerPort?.WriteLine("t");
                     }
                 }
             }
@@ -1031,7 +1028,7 @@ namespace MotorTuning
                     lock (debuggerPort)
                     {
                         debuggerPort?.DiscardInBuffer();
-                        debuggerPort?.WriteLine($"v");
+                        debuggerPort?.WriteLine("v");
                         // Waits a second so that plot bytes still in flight arrive, then discards
                         // them before normal commands continue.
                         Thread.Sleep(1000);

@@ -13,14 +13,10 @@ namespace MotorTuning
         {
             // Hides the button for the language already selected, so only the other choices stay
             // visible.
-            if (value is UILanguage)
+            if (value is UILanguage value_mode)
             {
-                UILanguage value_mode = (UILanguage)value;
-
-                if (parameter is UILanguage)
+                if (parameter is UILanguage para_mode)
                 {
-                    UILanguage para_mode = (UILanguage)parameter;
-
                     if (value_mode == para_mode)
                     {
                         return Visibility.Collapsed;
@@ -29,7 +25,7 @@ namespace MotorTuning
                     {
                         return Visibility.Visible;
                     }
-                };
+                }
          
             }
             // Reached when value or parameter is not a UILanguage, so the binding must pass an

@@ -108,7 +108,7 @@ namespace MotorTuning
 
                         // Convert the hash to a hexadecimal string
                         string hashString = BitConverter.ToString(hashBytes).Replace("-", string.Empty);
-                        if (hashString.Equals(sha256, StringComparison.OrdinalIgnoreCase) == true)
+                        if (hashString.Equals(sha256, StringComparison.OrdinalIgnoreCase))
                         {
                             verified = true;
                         }
@@ -135,10 +135,8 @@ namespace MotorTuning
         /// </summary>
         string GetLocalFilename()
         {
-            string suggestedFilename = Updater.product + ".zip";
             Uri uri = new Uri(DownloadUrl);
-            string file = Path.GetFileName(uri.LocalPath);
-            return file;
+            return Path.GetFileName(uri.LocalPath);
         }
 
         private async void ButtonYes_Click(object sender, RoutedEventArgs e)

@@ -8,8 +8,6 @@ namespace MotorTuning
     /// </summary>
     internal class Updater
     {
-        public static string product = "MotorTuning";
-
         /// <summary>
         /// Returns the service's JSON (version_num, version_string, release_time, release_note,
         /// zip_url, zip_sha256), or null when no service is set.

@@ -166,11 +166,9 @@ namespace MotorTuning
 
                 System.Threading.Thread.Sleep(500);
 
-                int bytesRead = 0;
-                
                 // One Read after a fixed wait; a longer reply may be cut off. The reply is only
                 // logged, and an empty array is always returned.
-                bytesRead = serialPort.Read(bytes, 0, bytes.Length);
+                int bytesRead = serialPort.Read(bytes, 0, bytes.Length);
 
                 LogRead(System.Text.Encoding.UTF8.GetString(bytes, 0, bytesRead));
 
@@ -202,11 +200,10 @@ namespace MotorTuning
             const int maxLength = 20;
 
             var sb = new StringBuilder();
-            var adjustedInput = input;
 
-            for (int i = 0; i < adjustedInput.Length; i++)
+            for (int i = 0; i < input.Length; i++)
             {
-                char c = adjustedInput[i];
+                char c = input[i];
                 if (c >= 32 && c < 127) // ASCII printable range
                 {
                     sb.Append(c);
@@ -306,17 +303,15 @@ namespace MotorTuning
 
 
 
-                int bytesRead = 0;
                 // Read the response from the serial port
-
-                bytesRead = serialPort.Read(buffer, 0, buffer.Length);
+                int bytesRead = serialPort.Read(buffer, 0, buffer.Length);
 
                 LogRead(buffer, bytesRead);
                 
 
                 serialPort.Close();
                 // Same reply check as the version queries, against command code 0xA5.
-                if ((bytesRead >= 10) && (buffer[0] == (byte)0xAA) && (buffer[1] == (byte)0x23) && (buffer[2] == (byte)0xA5) && (buffer[3] == (byte)0x80) && ((buffer[4] & (byte)0x01) == (byte)0x01))
+                if ((bytesRead >= 10) && (buffer[0] == 0xAA) && (buffer[1] == 0x23) && (buffer[2] == 0xA5) && (buffer[3] == 0x80) && ((buffer[4] & 0x01) == 0x01))
                 {
 
                     return "OK";
