@@ -14,45 +14,44 @@ namespace MotorTuning
     public class DBSpeedProfile : ObservableRecipient
     {
         // Stores whether each profile has been initialized (touched) at least once
-        private bool[] profileTouched = new bool[3];
+        private bool[] profileTouched = new bool[(int)SpeedProfileMode.MAX];
         
         // Profile Specific Values for each SpeedProfileMode
-        private double[] profileSpeedLow = new double[3];
+        private double[] profileSpeedLow = new double[(int)SpeedProfileMode.MAX];
         /// <summary>
-        /// Each per-profile array is indexed by (int)SpeedProfileMode and has three slots. A
-        /// SpeedProfileMode whose integer value is 3 or more would throw IndexOutOfRangeException
-        /// here.
+        /// Each per-profile array is indexed by (int)SpeedProfileMode and has a slot for each mode
+        /// below MAX. MAX itself, or any larger value, would throw IndexOutOfRangeException here.
         /// </summary>
-        private double[] profileSpeedHigh = new double[3];
-        private double[] profileSpeedA = new double[3];
-        private double[] profileSpeedB = new double[3];
-        private double[] profileSpeedC = new double[3];
-        private double[] profileSpeedD = new double[3];
-        private double[] profileSpeedE = new double[3];
-        private double[] profileSpeedF = new double[3];
+        private double[] profileSpeedHigh = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileSpeedA = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileSpeedB = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileSpeedC = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileSpeedD = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileSpeedE = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileSpeedF = new double[(int)SpeedProfileMode.MAX];
         
-        private double[] profileDutyLow = new double[3];
-        private double[] profileDutyHigh = new double[3];
-        private double[] profileDutyOff1 = new double[3];
-        private double[] profileDutyOff2 = new double[3];
+        private double[] profileDutyLow = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyHigh = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyOff1 = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyOff2 = new double[(int)SpeedProfileMode.MAX];
         
-        private double[] profileDutyA = new double[3];
-        private double[] profileDutyB = new double[3];
-        private double[] profileDutyC = new double[3];
-        private double[] profileDutyD = new double[3];
-        private double[] profileDutyE = new double[3];
-        private double[] profileDutyF = new double[3];
+        private double[] profileDutyA = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyB = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyC = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyD = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyE = new double[(int)SpeedProfileMode.MAX];
+        private double[] profileDutyF = new double[(int)SpeedProfileMode.MAX];
         
-        private bool[] profileDutyHighClampMode = new bool[3];
-        private bool[] profileDutyLowClampMode = new bool[3];
+        private bool[] profileDutyHighClampMode = new bool[(int)SpeedProfileMode.MAX];
+        private bool[] profileDutyLowClampMode = new bool[(int)SpeedProfileMode.MAX];
 
-        private int[] profilePI_KP_INTEGER = new int[3];
-        private int[] profilePI_KI_INTEGER = new int[3];
+        private int[] profilePI_KP_INTEGER = new int[(int)SpeedProfileMode.MAX];
+        private int[] profilePI_KI_INTEGER = new int[(int)SpeedProfileMode.MAX];
         /// <summary>
         /// This array is never read or written in this class. SpeedLoopAccelerate is not saved per
         /// profile the way the other values are.
         /// </summary>
-        private SpeedLoopAccelerate[] profileSpeedLoopAccelerate = new SpeedLoopAccelerate[3];
+        private SpeedLoopAccelerate[] profileSpeedLoopAccelerate = new SpeedLoopAccelerate[(int)SpeedProfileMode.MAX];
 
         private DBBasicSettings db_basic => App.TuningContext.DBAll.BasicSettings;
 

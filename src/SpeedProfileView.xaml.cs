@@ -536,7 +536,7 @@ public partial class SpeedProfileView : UserControl
                 vTexts.ToList().ForEach(text => text.IsVisible = false);
                 // All 17 slots are first set to NaN. Only breakpoints that are in use are filled
                 // in, and the rest stay hidden.
-                for (int i = 0; i < 17; i++)
+                for (int i = 0; i < dataX.Length; i++)
                 {
                     dataX[i] = double.NaN;
                     dataY[i] = double.NaN;
@@ -994,7 +994,7 @@ public partial class SpeedProfileView : UserControl
                 // Right-axis ticks are shown only here, where the reverse curve is plotted against
                 // that axis.
                 plot1.Plot.RightAxis.Ticks(true);
-                for (int i = 0; i < 7; i++)
+                for (int i = 0; i < dataForwardX.Length; i++)
                 {
                     dataForwardX[i] = double.NaN;
                     dataForwardY[i] = double.NaN;
