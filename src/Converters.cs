@@ -54,7 +54,7 @@ namespace MotorTuning
 
                     string selected_value = ek.ToString();
 
-                    // 5. 현재 선택된 ComboBox 값이 targets에 포함되어 있는지 체크하여 Visibility 반환
+                    // 현재 선택된 ComboBox 값이 targets에 포함되어 있는지 체크하여 Visibility 반환
                     if (targets.Contains(selected_value, StringComparer.OrdinalIgnoreCase))
                     {
                         // Collapsed only when the value is in the list; a missing parameter or
@@ -81,12 +81,12 @@ namespace MotorTuning
             {
                 if (value is Enum ek)
                 {
-                    // 1. str_targets 문자열을 콤마(,)와 공백으로 분리
+                    // str_targets 문자열을 콤마(,)와 공백으로 분리
                     string[] targets = str_targets.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                     string selected_value = ek.ToString();
 
-                    // 5. 현재 선택된 ComboBox 값이 targets에 포함되어 있는지 체크하여 Visibility 반환
+                    // 현재 선택된 ComboBox 값이 targets에 포함되어 있는지 체크하여 Visibility 반환
                     if (targets.Contains(selected_value, StringComparer.OrdinalIgnoreCase))
                     {
                         return Visibility.Visible;
