@@ -17,13 +17,13 @@ namespace MotorTuning
             // throwing.
             if (value is not SpeedProfileMode mode) return Visibility.Collapsed;
 
-            var index = parameter as string ?? "";
-            if (string.IsNullOrEmpty(index)) return Visibility.Collapsed;
+            var letter = parameter as string ?? "";
+            if (string.IsNullOrEmpty(letter)) return Visibility.Collapsed;
 
             // 定义要显示的场景
             if (
-                (mode == SpeedProfileMode.Linear && index.Length == 1 && "ABCDEF".Contains(index)) ||
-                (mode == SpeedProfileMode.TwoDirection && (index == "A" || index == "F"))
+                (mode == SpeedProfileMode.Linear && letter.Length == 1 && "ABCDEF".Contains(letter)) ||
+                (mode == SpeedProfileMode.TwoDirection && (letter == "A" || letter == "F"))
             )
             {
                 return Visibility.Visible;

@@ -220,15 +220,15 @@ public partial class SpeedProfileView : UserControl
         var model = App.SpeedProfileViewModel;
         // Uses the absolute value so the readout stays non-negative. ToUISpeed then converts it
         // into the units shown on the vertical axis.
-        double mouseY_real = Math.Abs(model.GetSpeedAtDuty(mouseX));
-        double mouseY_ = model.ToUISpeed(mouseY_real, true);
+        double speedAtMouse = Math.Abs(model.GetSpeedAtDuty(mouseX));
+        double uiSpeedAtMouse = model.ToUISpeed(speedAtMouse, true);
         speedIndicatorText.X = mouseX;
-        speedIndicatorText.Y = mouseY_;
-        speedIndicatorText.Label = $"{mouseY_:N1}";
+        speedIndicatorText.Y = uiSpeedAtMouse;
+        speedIndicatorText.Label = $"{uiSpeedAtMouse:N1}";
         speedIndicatorLine.X = mouseX;
         // The dashed line rises from the axis only up to the curve, so its top marks the reading
         // at that input.
-        speedIndicatorLine.Max = mouseY_;
+        speedIndicatorLine.Max = uiSpeedAtMouse;
 
         plot1.Refresh();
     }
@@ -552,7 +552,7 @@ public partial class SpeedProfileView : UserControl
                 // draws a flat step followed by a vertical jump. For example, Low at (20, 500)
                 // with DutyMinStair and A at (40, 800) gives the points (20,500), (40,500) and
                 // (40,800).
-                bool isMinStair = false;
+                bool stairPending = false;
                 double speedLastStair = 0;
 
                 // With the low clamp on, the curve starts at duty 0 instead of at Off1.
@@ -562,7 +562,7 @@ public partial class SpeedProfileView : UserControl
                 dataY[1] = model.ToUISpeed(db.SpeedLow, true);
                 if (db.DutyMinStair)
                 {
-                    isMinStair = true;
+                    stairPending = true;
                     speedLastStair = model.ToUISpeed(db.SpeedLow, true);
                 }
 
@@ -570,16 +570,16 @@ public partial class SpeedProfileView : UserControl
                 // carries over to the next breakpoint that is in use.
                 if (model.ToUIDuty(db.DutyA) != 0)
                 {
-                    if (isMinStair)
+                    if (stairPending)
                     {
                         dataX[2] = model.ToUIDuty(db.DutyA);
                         dataY[2] = speedLastStair;
-                        isMinStair = false;
+                        stairPending = false;
                     }
 
                     if (db.DutyAStair)
                     {
-                        isMinStair = true;
+                        stairPending = true;
                         speedLastStair = model.ToUISpeed(db.SpeedA, true);
                     }
                     dataX[3] = model.ToUIDuty(db.DutyA);
@@ -587,16 +587,16 @@ public partial class SpeedProfileView : UserControl
                 }
                 if (model.ToUIDuty(db.DutyB) != 0)
                 {
-                    if (isMinStair)
+                    if (stairPending)
                     {
                         dataX[4] = model.ToUIDuty(db.DutyB);
                         dataY[4] = speedLastStair;
-                        isMinStair = false;
+                        stairPending = false;
                     }
 
                     if (db.DutyBStair)
                     {
-                        isMinStair = true;
+                        stairPending = true;
                         speedLastStair = model.ToUISpeed(db.SpeedB, true);
                     }
 
@@ -605,15 +605,15 @@ public partial class SpeedProfileView : UserControl
                 }
                 if (model.ToUIDuty(db.DutyC) != 0)
                 {
-                    if (isMinStair)
+                    if (stairPending)
                     {
                         dataX[6] = model.ToUIDuty(db.DutyC);
                         dataY[6] = speedLastStair;
-                        isMinStair = false;
+                        stairPending = false;
                     }
                     if (db.DutyCStair)
                     {
-                        isMinStair = true;
+                        stairPending = true;
                         speedLastStair = model.ToUISpeed(db.SpeedC, true);
                     }
 
@@ -622,15 +622,15 @@ public partial class SpeedProfileView : UserControl
                 }
                 if (model.ToUIDuty(db.DutyD) != 0)
                 {
-                    if (isMinStair)
+                    if (stairPending)
                     {
                         dataX[8] = model.ToUIDuty(db.DutyD);
                         dataY[8] = speedLastStair;
-                        isMinStair = false;
+                        stairPending = false;
                     }
                     if (db.DutyDStair)
                     {
-                        isMinStair = true;
+                        stairPending = true;
                         speedLastStair = model.ToUISpeed(db.SpeedD, true);
                     }
 
@@ -639,15 +639,15 @@ public partial class SpeedProfileView : UserControl
                 }
                 if (model.ToUIDuty(db.DutyE) != 0)
                 {
-                    if (isMinStair)
+                    if (stairPending)
                     {
                         dataX[10] = model.ToUIDuty(db.DutyE);
                         dataY[10] = speedLastStair;
-                        isMinStair = false;
+                        stairPending = false;
                     }
                     if (db.DutyEStair)
                     {
-                        isMinStair = true;
+                        stairPending = true;
                         speedLastStair = model.ToUISpeed(db.SpeedE, true);
                     }
 
@@ -656,15 +656,15 @@ public partial class SpeedProfileView : UserControl
                 }
                 if (model.ToUIDuty(db.DutyF) != 0)
                 {
-                    if (isMinStair)
+                    if (stairPending)
                     {
                         dataX[12] = model.ToUIDuty(db.DutyF);
                         dataY[12] = speedLastStair;
-                        isMinStair = false;
+                        stairPending = false;
                     }
                     if (db.DutyFStair)
                     {
-                        isMinStair = true;
+                        stairPending = true;
                         speedLastStair = model.ToUISpeed(db.SpeedF, true);
                     }
 
@@ -672,7 +672,7 @@ public partial class SpeedProfileView : UserControl
                     dataY[13] = model.ToUISpeed(db.SpeedF, true);
                 }
                 // A stair still pending after F ends at High's duty.
-                if (isMinStair)
+                if (stairPending)
                 {
                     dataX[14] = model.ToUIDuty(db.DutyHigh);
                     dataY[14] = speedLastStair;
@@ -1001,8 +1001,8 @@ public partial class SpeedProfileView : UserControl
                     dataReverseX[i] = double.NaN;
                     dataReverseY[i] = double.NaN;
                 }
-                bool isMinStairX = false;
-                double speedLastStairX = 0;
+                bool stairPendingTwoDirection = false;
+                double speedLastStairTwoDirection = 0;
 
                 dataForwardX[0] = db.DutyLowClampMode ? 0 : model.ToUIDuty(db.DutyOff1);
                 dataForwardY[0] = model.ToUISpeed(db.SpeedLow, true);
@@ -1010,36 +1010,36 @@ public partial class SpeedProfileView : UserControl
                 dataForwardY[1] = model.ToUISpeed(db.SpeedLow, true);
                 if (db.DutyMinStair)
                 {
-                    isMinStairX = true;
+                    stairPendingTwoDirection = true;
                     // In this branch the stair speed is stored in settings units. It is converted
                     // with ToUISpeed when the corner point is written.
-                    speedLastStairX = db.SpeedLow;
+                    speedLastStairTwoDirection = db.SpeedLow;
                 }
 
                 if (model.ToUIDuty(db.DutyA) != 0)
                 {
-                    if (isMinStairX)
+                    if (stairPendingTwoDirection)
                     {
                         dataForwardX[2] = model.ToUIDuty(db.DutyA);
-                        dataForwardY[2] = model.ToUISpeed(speedLastStairX, true);
-                        isMinStairX = false;
+                        dataForwardY[2] = model.ToUISpeed(speedLastStairTwoDirection, true);
+                        stairPendingTwoDirection = false;
                     }
 
                     dataForwardX[3] = model.ToUIDuty(db.DutyA);
                     dataForwardY[3] = model.ToUISpeed(db.SpeedA, true);
                     if (db.DutyAStair)
                     {
-                        isMinStairX = true;
-                        speedLastStairX = db.SpeedA;
+                        stairPendingTwoDirection = true;
+                        speedLastStairTwoDirection = db.SpeedA;
                     }
                 }
                 // Unlike Linear mode, B and C are always placed in the forward curve, even when
                 // their duty is 0.
-                if (isMinStairX)
+                if (stairPendingTwoDirection)
                 {
                     dataForwardX[4] = model.ToUIDuty(db.DutyB);
-                    dataForwardY[4] = model.ToUISpeed(speedLastStairX, true);
-                    isMinStairX = false;
+                    dataForwardY[4] = model.ToUISpeed(speedLastStairTwoDirection, true);
+                    stairPendingTwoDirection = false;
                 }
                 dataForwardX[5] = model.ToUIDuty(db.DutyB);
                 dataForwardY[5] = model.ToUISpeed(db.SpeedB, true);
@@ -1048,8 +1048,8 @@ public partial class SpeedProfileView : UserControl
                 dataForwardY[6] = model.ToUISpeed(db.SpeedB, true);
 
 
-                isMinStairX = false;
-                speedLastStairX = 0;
+                stairPendingTwoDirection = false;
+                speedLastStairTwoDirection = 0;
                 // The reverse curve starts with a flat segment from D to E at SpeedD's level,
                 // followed by F, High and Off2.
                 dataReverseX[0] = model.ToUIDuty(db.DutyD);
@@ -1058,32 +1058,32 @@ public partial class SpeedProfileView : UserControl
                 dataReverseY[1] = model.ToUISpeed(db.SpeedD, true);
                 if (db.DutyEStair)
                 {
-                    isMinStairX = true;
-                    speedLastStairX = db.SpeedD;
+                    stairPendingTwoDirection = true;
+                    speedLastStairTwoDirection = db.SpeedD;
                 }
 
                 if (model.ToUIDuty(db.DutyF) != 0)
                 {
-                    if (isMinStairX)
+                    if (stairPendingTwoDirection)
                     {
                         dataReverseX[2] = model.ToUIDuty(db.DutyF);
-                        dataReverseY[2] = model.ToUISpeed(speedLastStairX, true);
-                        isMinStairX = false;
+                        dataReverseY[2] = model.ToUISpeed(speedLastStairTwoDirection, true);
+                        stairPendingTwoDirection = false;
                     }
 
                     dataReverseX[3] = model.ToUIDuty(db.DutyF);
                     dataReverseY[3] = model.ToUISpeed(db.SpeedF, true);
                     if (db.DutyFStair)
                     {
-                        isMinStairX = true;
-                        speedLastStairX = db.SpeedF;
+                        stairPendingTwoDirection = true;
+                        speedLastStairTwoDirection = db.SpeedF;
                     }
                 }
-                if (isMinStairX)
+                if (stairPendingTwoDirection)
                 {
                     dataReverseX[4] = model.ToUIDuty(db.DutyHigh);
-                    dataReverseY[4] = model.ToUISpeed(speedLastStairX, true);
-                    isMinStairX = false;
+                    dataReverseY[4] = model.ToUISpeed(speedLastStairTwoDirection, true);
+                    stairPendingTwoDirection = false;
                 }
                 dataReverseX[5] = model.ToUIDuty(db.DutyHigh);
                 dataReverseY[5] = model.ToUISpeed(db.SpeedHigh, true);
