@@ -32,16 +32,8 @@ public class DBAll : ObservableRecipient
         options.WriteIndented = true;
         var jsonNode = JsonSerializer.SerializeToNode(this, options);
         var jsonObject = jsonNode.AsObject();
-        // The buffer holds the user register block plus one trailing byte for the CRC-8, e.g. a
-        // length of 16 gives 17 bytes and 34 hex characters.
-        byte[] arr = new byte[context.UserSpaceLength + 1]; // one for checksum
-        for (int i = context.UserSpaceStartAddr; i < context.UserSpaceStartAddr + context.UserSpaceLength; i++)
-        {
-            arr[i - context.UserSpaceStartAddr] = context.Register[i];
-        }
-        // The checksum covers only the first UserSpaceLength bytes, so the CRC byte itself is
-        // excluded from its own calculation.
-        arr[context.UserSpaceLength] = CRC8CCITT.Calculate(arr, context.UserSpaceLength);
+        // The user register block plus one trailing byte for its CRC-8.
+        byte[] arr = context.GetUserSpaceRegisters();
 
         //User Space Register
         var commonNode = new JsonObject

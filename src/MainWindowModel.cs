@@ -21,16 +21,8 @@ namespace MotorTuning
 			TuningContext context = App.TuningContext;
 			var json = context.DBAll.GetJson();
 
-			// Takes UserSpaceLength bytes starting at UserSpaceStartAddr, plus one trailing byte
-			// for the CRC. Example: length 4 gives a 5-byte buffer with the CRC in index 4.
-			int length = context.UserSpaceLength;
-			byte[] userspace = new byte[length + 1];
-			for (Int32 i = context.UserSpaceStartAddr; i < context.UserSpaceStartAddr + length; i++)
-			{
-				userspace[i - context.UserSpaceStartAddr] = context.Register[i];
-			}
-			// The CRC covers only the first length bytes, so the CRC slot itself is excluded.
-			userspace[length] = CRC8CCITT.Calculate(userspace, length);
+			// The user register block plus one trailing byte for its CRC, as GetJson saves it.
+			byte[] userspace = context.GetUserSpaceRegisters();
 
 			try
 			{
